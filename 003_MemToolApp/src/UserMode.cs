@@ -1,0 +1,12 @@
+namespace MemToolApp
+{
+    /// <summary>
+    /// User access levels.
+    /// </summary>
+    public enum UserMode
+    {
+        Basic,
+        Advanced,
+        Engineer
+    }
+}

@@ -1,0 +1,12 @@
+namespace MemToolApp.View
+{
+    public enum TextBoxInputMode
+    {
+        /// <summary>
+        /// Input filtering modes for text boxes.
+        /// </summary>
+        None,
+        DecimalInput,
+        DigitInput
+    }
+}
