@@ -140,7 +140,7 @@ namespace Lorvarix.SmartBattery
                 {
                     dc.Batteries.Remove(battery);
                 }
-                IQueryable<Job> jobs = dc.Jobs.Where(j => j.SerialNumber.SequenceEqual(serialNumber));
+                IQueryable<Job> jobs = dc.Jobs.Where(j => j.SerialNumber == serialNumber);
                 if (jobs.Any())
                 {
                     // ToArray materialises the query before RemoveRange marks the jobs for

@@ -98,7 +98,7 @@ namespace Fenrivel.Logger
 		/// <summary>
 		/// Default name for log directory, to the current working directory
 		/// </summary>
-		public const string DEF_LOG_DIR = ".\\";
+		public const string DEF_LOG_DIR = ".";
 
 
 		/// <summary>
@@ -120,7 +120,7 @@ namespace Fenrivel.Logger
 
 			BaseName = basename;
 			LogDir = logdir;
-			// LogDir always ends with a backslash when built through GetInstance, so plain
+			// LogDir always ends with a separator when built through GetInstance, so plain
 			// concatenation forms the path.
 			BasePath = LogDir + BaseName;
 			
@@ -219,9 +219,9 @@ namespace Fenrivel.Logger
 				logdir = DefaultLogDir;
 			}
 
-			// make sure it ends with a back-slash
-			if( !logdir.EndsWith( "\\" ) )
-				logdir += "\\";
+			// make sure it ends with a separator
+			if( !logdir.EndsWith( Path.DirectorySeparatorChar ) )
+				logdir += Path.DirectorySeparatorChar;
 
 			// Falls back to the entry assembly name. GetEntryAssembly can return null when called
 			// from unmanaged hosts.
@@ -427,7 +427,7 @@ namespace Fenrivel.Logger
 		public string ZipLogFile( string outfile )
 		{
 			// create a temp folder
-			string temppath = Path.GetTempPath() + "\\" + BaseName + "_Logs";
+			string temppath = Path.Combine( Path.GetTempPath(), BaseName + "_Logs" );
 			try
 			{
 				if( !Directory.Exists( temppath ) )
@@ -467,10 +467,9 @@ namespace Fenrivel.Logger
 		public string ZipLogDir( string outDir )
 		{
 			// construct the zip file
-			string zipOut = outDir + "\\";
 			// The second-resolution timestamp means two calls in the same second replace each
 			// other's zip.
-			zipOut += BaseName + "_logs_" + DateTime.Now.ToString( "yyyyMMdd_HHmmss" ) + ".zip";
+			string zipOut = Path.Combine( outDir, BaseName + "_logs_" + DateTime.Now.ToString( "yyyyMMdd_HHmmss" ) + ".zip" );
 
 			return ZipLogFile( zipOut );
 		}
