@@ -1,0 +1,34 @@
+// Stand-in for the MSP430BSL library (the MSP430 serial bootstrap loader, a device no registry serves):
+// the data its events and MemoryToolManager's InfoFlashDataEvent carry.
+using System;
+
+namespace MSP430BSL
+{
+    /// <summary>Progress of a flash write: the highest address written so far.</summary>
+    public class TransferProgress : EventArgs
+    {
+        public TransferProgress(int recentAddress)
+        {
+            RecentAddress = recentAddress;
+        }
+
+        public int RecentAddress { get; private set; }
+    }
+
+    /// <summary>The four 64-byte segments of the information flash.</summary>
+    public class InfoFlashData : EventArgs
+    {
+        public InfoFlashData(byte[] segA, byte[] segB, byte[] segC, byte[] segD)
+        {
+            SegA = segA;
+            SegB = segB;
+            SegC = segC;
+            SegD = segD;
+        }
+
+        public byte[] SegA { get; private set; }
+        public byte[] SegB { get; private set; }
+        public byte[] SegC { get; private set; }
+        public byte[] SegD { get; private set; }
+    }
+}
