@@ -1,17 +1,7 @@
 namespace Lorvarix.MemoryToolLib
 {
     /// <summary>
-    /// Underlying type is byte, so values must stay within 0 to 255; Pressure and Temperature start
-    /// at 1, leaving 0 unassigned.
-    /// </summary>
-    public enum CalibrationType : byte
-    {
-        Pressure = 1,
-        Temperature = 2,
-    }
-
-    /// <summary>
-    /// Members 0 to 9 take implicit sequential values, so inserting a name shifts every later code;
+    /// Members 0 to 11 take implicit sequential values, so inserting a name shifts every later code;
     /// Debug and Appendix are pinned explicitly.
     /// </summary>
     public enum MemoryToolErrorCode
@@ -24,6 +14,8 @@ namespace Lorvarix.MemoryToolLib
         SPI_Timeout,
         Quartz_Read_Failure,
         Quartz_Checksum_Error,
+        BatteryNotRechargeable,
+        BatteryLowAtDeployment,
         TIC_Failure,
         ZeroP1s_Tick_Failure,
         Debug = 0xfd,

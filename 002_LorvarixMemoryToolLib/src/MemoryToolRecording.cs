@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.IO.Compression;
 using Fenrivel.Logger;
-using Lorvarix.MemoryTool;
 using Lorvarix.SmartBattery;
 using System.Collections;
 using System.Collections.Generic;
@@ -312,7 +311,7 @@ namespace Lorvarix.MemoryToolLib
             PowerInterrupts                 = 0;
             HobbsMeter                      = new MemoryToolHobbsMeter();
             BatteryJobs                     = new List<Job>();
-            Calibration                     = new Calibration(null);
+            Calibration                     = new Calibration((CalibrationFile)null);
             Guid                            = Guid.NewGuid();
             FWVersion                       = new MemoryTool.ToolVersion();
             SWVersion                       = string.Empty;
@@ -1435,7 +1434,7 @@ namespace Lorvarix.MemoryToolLib
             jsn.Formatting = Formatting.Indented;
 
             // Serialize the metadata object into the temp directory
-            using (StreamWriter sw = new StreamWriter(tempdir + @"\metadata.jsn"))
+            using (StreamWriter sw = new StreamWriter(Path.Combine(tempdir, "metadata.jsn")))
             using (JsonWriter writer = new JsonTextWriter(sw))
             {
                 jsn.Serialize(writer, metaData);
@@ -1446,14 +1445,14 @@ namespace Lorvarix.MemoryToolLib
             if (json)
             {
                 // Serialize the recording object into the temp directory
-                using (StreamWriter sw = new StreamWriter(tempdir + @"\recording.jsn"))
+                using (StreamWriter sw = new StreamWriter(Path.Combine(tempdir, "recording.jsn")))
                 using (JsonWriter writer = new JsonTextWriter(sw))
                 {
                     jsn.Serialize(writer, this);
                 }
 
                 // Serialize the raw sample object into the temp directory
-                using (StreamWriter sw = new StreamWriter(tempdir + @"\rawsampledata.jsn"))
+                using (StreamWriter sw = new StreamWriter(Path.Combine(tempdir, "rawsampledata.jsn")))
                 using (JsonWriter writer = new JsonTextWriter(sw))
                 {
                     jsn.Serialize(writer, _rawSamples);
@@ -1462,12 +1461,12 @@ namespace Lorvarix.MemoryToolLib
             else
             {
                 // Serialize the recording object into the temp directory
-                using (var fs = File.Create(tempdir + @"\recording.bin"))
+                using (var fs = File.Create(Path.Combine(tempdir, "recording.bin")))
                 {
                     Serializer.Serialize(fs, this);
                 }
                 // Serialize the raw sample object into the temp directory
-                using (var fs = File.Create(tempdir + @"\rawsampledata.bin"))
+                using (var fs = File.Create(Path.Combine(tempdir, "rawsampledata.bin")))
                 {
                     Serializer.Serialize(fs, _rawSamples);
                 }
@@ -1488,7 +1487,7 @@ namespace Lorvarix.MemoryToolLib
 		public RecordingMetaData SerializeToFile(bool overwrite = false)
 		{
             // The path combines the static default save folder with CreateFileName.
-            var filepath = DefaultSavePath + @"\" + CreateFileName();
+            var filepath = Path.Combine(DefaultSavePath, CreateFileName());
             return SerializeToFile(filepath, overwrite, json: false);
 		}
 

@@ -1,9 +1,9 @@
 using System;
 using System.IO;
-using SmartBattery;
+using Lorvarix.SmartBattery;
 using Lorvarix.MemoryToolLib.Utils;
 using Lorvarix.MemoryToolLib;
-using LoggingLib;
+using Fenrivel.Logger;
 
 namespace Lorvarix.MemoryToolLib
 {

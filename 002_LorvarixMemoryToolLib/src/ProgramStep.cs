@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using System.IO;
-using SmartBattery;
+using Lorvarix.SmartBattery;
 using Lorvarix.MemoryToolLib.Utils;
 using Lorvarix.MemoryToolLib;
 using Newtonsoft.Json;

@@ -14,10 +14,6 @@ namespace Lorvarix.MemoryToolLib
         [ProtoMember(1)]
         public String SerialNumber {get; set;}
 
-        /// <summary>
-        /// FWVersion and OriginalStartTime both use ProtoMember 12, so protobuf-net serialization
-        /// of this type will run into the shared tag.
-        /// </summary>
         [ProtoMember(12)]
         public String FWVersion { get; set; }
 
@@ -47,7 +43,7 @@ namespace Lorvarix.MemoryToolLib
         [ProtoMember(5)]
         public DateTime StartTime { get; set; }
 
-        [ProtoMember(12)]
+        [ProtoMember(15)]
         public DateTime OriginalStartTime { get; set; }
 
         [ProtoMember(6)]

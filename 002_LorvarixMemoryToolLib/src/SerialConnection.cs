@@ -32,7 +32,7 @@ namespace Lorvarix.MemoryToolLib
             }
             catch (Exception ex)
             {
-                logger.LogEx(ex, "Exception creating SerialConnection from port " + portName, theTrace: true);
+                logger.LogEx(ex, "Exception creating SerialConnection from port " + portName, stackTrace: true);
                 if (connection != null)
                 {
                     connection.Dispose();

@@ -1,4 +1,3 @@
-using IntelHexParser;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
