@@ -121,7 +121,6 @@ namespace Lorvarix.MemoryToolLib
                 {
                     tool.ReadIdentity(await tool.ReadFlash(tool.ZoneTable.StartOfToolParameters, PartNumberOffset + IdentityFieldLength));
                 }
-                tool.InvalidData = tool.ZoneTable == null;
             }
             catch (Exception ex)
             {
