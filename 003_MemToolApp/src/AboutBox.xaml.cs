@@ -1,4 +1,3 @@
-using MemToolApp.Utility;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -6,7 +6,7 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Windows;
 using System.Windows.Threading;
-using Resx;
+using MemToolApp.Resx;
 using SciChart.Charting.Visuals;
 
 namespace MemToolApp
@@ -92,7 +92,7 @@ namespace MemToolApp
 
 					case "d":
 					case "debug":
-						Info.Log.Threshold = Logger.Level.DEBUG;
+						Info.Log.Threshold = Logger.LOGDEBUG;
 						break;
 
 					default:

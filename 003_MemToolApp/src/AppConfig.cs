@@ -1,4 +1,4 @@
-using LoggingLib;
+using Fenrivel.Logger;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using Lorvarix.MemoryToolLib;
@@ -1065,8 +1065,8 @@ namespace MemToolApp
                     OnPropertyChanged("PressureRangeIncrement");
                     OnPropertyChanged("MinTemperatureRange");
                     OnPropertyChanged("TemperatureRangeIncrement");
-                    OnPropertyChanged("PressureThreshold");
-                    OnPropertyChanged("PressureThresholdIncrement");
+                    OnPropertyChanged("DisplayPressureThreshold");
+                    OnPropertyChanged("DisplayPressureThresholdIncrement");
                     OnPropertyChanged("ConfigChanged");
                     break;
                 // A format-only change affects the display text but not the range values.

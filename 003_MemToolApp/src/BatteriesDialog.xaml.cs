@@ -4,7 +4,7 @@ using MemToolApp.ViewModel;
 using System.ComponentModel;
 using System.Windows.Controls;
 using Fenrivel.Mvvm;
-using LoggingLib;
+using Fenrivel.Logger;
 using MemToolApp.View;
 
 namespace MemToolApp

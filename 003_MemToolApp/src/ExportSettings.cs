@@ -876,7 +876,7 @@ namespace MemToolApp {
                     DefaultFileTypeStr = "csv";
                     ColumnSeparator = ExportDelimiter.Comma;
                     break;
-                case ExportFileType.TXT:
+                case ExportFileType.Text:
                 // Any value other than CSV is treated as text with tab separators.
                 default:
                     DefaultFileTypeStr = "txt";

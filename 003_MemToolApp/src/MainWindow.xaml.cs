@@ -15,15 +15,12 @@ using Lorvarix.MemoryToolLib;
 using MemToolApp.Model;
 using MemToolApp.Common;
 using CustomChromeLibrary;
-using static LoggingLib.Log;
 using System.Windows.Media.Animation;
 using System.Windows.Xps.Packaging;
 using System.Windows.Xps;
 using System.Printing;
 using static Lorvarix.MemoryToolLib.MemoryToolRecording;
-using Batteries;
 using MCP2221_i2cBridge;
-using GalaSoft.MvvmLight.Extras;
 using IntelHexFormatReader.Model;
 using IntelHexFormatReader;
 using System.Windows.Documents.Serialization;
@@ -56,6 +53,8 @@ namespace MemToolApp
             // Set before any recording is created or deserialized, so saves default to the user's
             // recordings folder.
             MemoryToolRecording.SetDefaultSavePath(Info.UserRecordingsDir);
+            MemoryToolRecording.SetLogger(Info.Log);
+            MemoryToolProgram.SetLogger(Info.Log);
 
             Recordings = RecordingManager.Instance;
 
@@ -305,7 +304,7 @@ namespace MemToolApp
                 if (ok && pvm != null && pvm.ActiveProgram != null && pvm.ActiveProgram.IsDirty)
                 {
                     string msgContent;
-                    if (Cfg.CurrentUserMode == UserMode.BASIC)
+                    if (Cfg.CurrentUserMode == UserMode.Basic)
                     {
                         msgContent = Resx.Main.OnProgramCreate_Modified_Program_Message_Basic;
                     }

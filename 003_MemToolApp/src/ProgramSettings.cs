@@ -3,7 +3,7 @@ using Newtonsoft.Json;
 using Lorvarix.MemoryToolLib;
 
 
-using LoggingLib;
+using Fenrivel.Logger;
 using ProtoBuf;
 
 namespace MemToolApp
@@ -20,7 +20,7 @@ namespace MemToolApp
         private const double PRESSURE_THRESHOLD_MIN = -2000;
         private const double PRESSURE_THRESHOLD_MAX = 5000;
         private const double PRESSURE_THRESHOLD_INCREMENT = 10;
-        private const ProgramStep.PressureStartModeType START_MODE_DEFAULT = ProgramStep.PressureStartModeType.Above;
+        private const ProgramStep.PressureStartModeType START_MODE_DEFAULT = ProgramStep.PressureStartModeType.Trigger;
 
         private double _PressureThresholdDefault;
 

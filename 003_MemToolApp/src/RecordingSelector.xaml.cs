@@ -129,7 +129,7 @@ namespace MemToolApp
                 case null:
                 case "IsConnected":
                 case "IsRecording":
-                case "TransferringData":
+                case "TransferingData":
                 case "Synchronized":
                 case "TransferPercentComplete":
                 case "NewSamplesOnTool":

@@ -9,7 +9,7 @@ namespace MemToolApp
     using System.IO;
     using System.Windows.Controls.Primitives;
     using System.Diagnostics;
-    using LoggingLib;
+    using Fenrivel.Logger;
     using Fenrivel.Mvvm;
 
     /// <summary>

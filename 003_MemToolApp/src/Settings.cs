@@ -4,11 +4,10 @@ using System.ComponentModel;
 using System.Windows.Media;
 using Fenrivel.Mvvm;
 using Infralution.Localization.Wpf;
-using MemoryToolLib.InternalMemory;
 using MemToolApp.Converters;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
-using Resx;
+using MemToolApp.Resx;
 
 namespace MemToolApp
 {

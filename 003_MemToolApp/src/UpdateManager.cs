@@ -1,4 +1,4 @@
-using LoggingLib;
+using Fenrivel.Logger;
 using Newtonsoft.Json;
 using System;
 using System.IO;

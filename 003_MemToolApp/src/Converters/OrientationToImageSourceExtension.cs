@@ -7,7 +7,7 @@ using System.Windows;
 using System.Windows.Data;
 using System.Windows.Interop;
 using System.Windows.Media.Imaging;
-using Resx;
+using MemToolApp.Resx;
 
 namespace MemToolApp.Converters
 {

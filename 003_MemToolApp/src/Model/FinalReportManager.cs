@@ -1,5 +1,5 @@
 using System;
-using LoggingLib;
+using Fenrivel.Logger;
 using MemToolApp.View;
 using Fenrivel.Mvvm;
 

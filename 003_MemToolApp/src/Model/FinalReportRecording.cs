@@ -1,5 +1,5 @@
 using Fenrivel.Mvvm;
-using LoggingLib;
+using Fenrivel.Logger;
 using Lorvarix.MemoryToolLib;
 using System;
 using System.Collections.ObjectModel;

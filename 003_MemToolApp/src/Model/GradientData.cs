@@ -10,7 +10,7 @@ namespace MemToolApp.Model
 	public class GradientData : ObservableProperties
 	{
 		/// <summary>
-		/// Both events must be RealTimeSensors. Otherwise every field keeps its default, Id stays
+		/// Both events must be Depth events. Otherwise every field keeps its default, Id stays
 		/// null and IsValid is false. The format subscription is made before that check, so it
 		/// applies either way.
 		/// </summary>
@@ -20,8 +20,8 @@ namespace MemToolApp.Model
 			Cfg.Screen.Formats.PropertyChanged += Format_PropertyChanged;
 
 			if (curEvent == null || prevEvent == null ||
-				curEvent.Type != MemoryToolEvent.EventType.RealTimeSensors ||
-				prevEvent.Type != MemoryToolEvent.EventType.RealTimeSensors)
+				curEvent.Type != MemoryToolEvent.EventType.Depth ||
+				prevEvent.Type != MemoryToolEvent.EventType.Depth)
 			{
 				return;
 			}

@@ -300,7 +300,7 @@ namespace MemToolApp.Model
                         
             // The port key is read before Stop, because the BSL connection below is opened on that
             // same port.
-            long sn = tool.SerialNumber;
+            string sn = tool.SerialNumber;
             string port = tool.Connection.Key;
             // The hub is stopped so it does not poll or reclaim the port while the bootloader owns
             // it. Start runs at the end on every path that gets past this point, whether or not

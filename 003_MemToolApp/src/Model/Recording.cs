@@ -813,7 +813,7 @@ namespace MemToolApp.Model
             GradientData last = null;
             MemoryToolEvent evtLast = null;
             foreach ( MemoryToolEvent evt in Events ) {
-                if ( evt.Type == MemoryToolEvent.EventType.DEPTH ) {
+                if ( evt.Type == MemoryToolEvent.EventType.Depth ) {
                     if ( ( evt.TimeStamp >= minTimeStamp ) && ( evt.TimeStamp <= maxTimeStamp ) ) {
                         if ( ( evtLast != null ) && ( Math.Abs(evt.Depth - evtLast.Depth) > 0.1 ) ) {
                             GradientData gradData = new GradientData(evt, evtLast, last);
@@ -1098,7 +1098,8 @@ namespace MemToolApp.Model
                     UpdatePercentComplete();
                     OnPropertyChanged("DataComplete");
                     break;
-                case "DataFilePath":
+                case "FullPath":
+                    OnPropertyChanged("DataFilePath");
                     // A null FullPath leaves the current source path unchanged.
                     if ( _MTRecording.FullPath != null ) {
                         SourceDataFilePath = _MTRecording.FullPath;

@@ -1,4 +1,4 @@
-using Fenrivel.Logging;
+using Fenrivel.Logger;
 using Fenrivel.Mvvm;
 using MemToolApp.Model;
 using Lorvarix.MemoryToolLib;
@@ -625,10 +625,10 @@ namespace MemToolApp.View
             {
                 // The load is stopped before the index changes, so the old recording's load is not
                 // cut off by a clear for the new one.
-                case nameof(ActiveRecordingIndex):
+                case nameof(RecordingManager.ActiveRecordingIndex):
                     StopPlotLoad(0);
                     break;
-                case nameof(SecondaryRecordingIndex):
+                case nameof(RecordingManager.SecondaryRecordingIndex):
                     StopPlotLoad(1);
                     break;
                 default:
@@ -676,15 +676,15 @@ namespace MemToolApp.View
         {
             switch (args.PropertyName)
             {
-                case nameof(Base.LoadPrimaryPlot):
+                case "LoadPrimaryPlot":
                     if (Base.ActiveRecordingValid && !Base.SecondaryRecordingValid)
                         Info.Log.LogInfo("TwoGaugePlot LoadPrimaryPlot, no action");
                     break;
-                case nameof(Base.LoadSecondaryPlot):
+                case "LoadSecondaryPlot":
                     if (!Base.ActiveRecordingValid && Base.SecondaryRecordingValid)
                         Info.Log.LogInfo("TwoGaugePlot LoadSecondaryPlot, no action");
                     break;
-                case nameof(Base.LoadDifferencePlot):
+                case "LoadDifferencePlot":
                     if (Base.ActiveRecordingValid && Base.SecondaryRecordingValid)
                         Info.Log.LogInfo("TwoGaugePlot LoadDifferencePlot, no action");
                     break;
@@ -699,7 +699,7 @@ namespace MemToolApp.View
             {
                 // A threshold change reloads both recordings; LoadPlotData reads the threshold
                 // from AppConfig on each call.
-                case nameof(AppConfig.PressureThreshold):
+                case nameof(AppConfig.DisplayPressureThreshold):
                     StartNewPlot(0, false);
                     StartNewPlot(1, false);
                     break;

@@ -88,7 +88,7 @@ namespace MemToolApp.View
         {
             switch (e.PropertyName)
             {
-                case nameof(AppConfig.ConfigChanged):
+                case "ConfigChanged":
                     UpdateEvents();
                     break;
             }

@@ -6,7 +6,6 @@ using System.Windows.Input;
 using System.Windows.Shapes;
 using System.Windows.Controls.Primitives;
 using MemToolApp.Model;
-using MemToolApp.Charting;
 using Lorvarix.MemoryToolLib;
 using Fenrivel.Mvvm;
 using MemToolApp.Resx;
@@ -29,7 +28,7 @@ namespace MemToolApp.View
         // Dependency Properties 
         public static readonly DependencyProperty EventProperty =
             DependencyProperty.Register("Event", typeof(MemoryToolEvent), typeof(EventEditControl),
-                new FrameworkPropertyMetadata(new MemoryToolEvent(TimeSpan.Zero, MemoryToolEvent.EventType.MemoryToolTrigger, 0, 0, double.NaN, 0, 0, 0, 0, 0, 0, 0, 0, null)));
+                new FrameworkPropertyMetadata(new MemoryToolEvent(TimeSpan.Zero, MemoryToolEvent.EventType.Note, 0, 0, double.NaN, 0, 0, 0, 0, 0, 0, 0, 0, null)));
 
         public static readonly DependencyProperty NewDescriptionProperty =
             DependencyProperty.Register("NewDescription", typeof(string), typeof(EventEditControl),
@@ -170,13 +169,13 @@ namespace MemToolApp.View
                 Event.Depth = double.NaN;
             // autoselect event type based on included fields
             if (!double.IsNaN(Event.Depth))
-                Event.Type = MemoryToolEvent.EventType.MemoryToolDepthMark;
+                Event.Type = MemoryToolEvent.EventType.Depth;
             else 
             {
                 // If a depth is present the event becomes a depth mark. Removing the depth from a
                 // depth mark turns it into a trigger, and other types keep their type.
-                if (Event.Type == MemoryToolEvent.EventType.MemoryToolDepthMark)
-                   Event.Type = MemoryToolEvent.EventType.MemoryToolTrigger;
+                if (Event.Type == MemoryToolEvent.EventType.Depth)
+                   Event.Type = MemoryToolEvent.EventType.Note;
             }
             if (!this.EventEditModify)
             {
@@ -185,9 +184,9 @@ namespace MemToolApp.View
                 // matching display category is then switched on so the new event is visible.
                 ActiveRecording.InsertEvent(Event, false);
                 // make sure events are visible 
-                if (Event.Type == MemoryToolEvent.EventType.MemoryToolTrigger)
+                if (Event.Type == MemoryToolEvent.EventType.Note)
                     ActiveRecording.ShowNoteEvents = true;
-                else if (Event.Type == MemoryToolEvent.EventType.MemoryToolDepthMark)
+                else if (Event.Type == MemoryToolEvent.EventType.Depth)
                     ActiveRecording.ShowDepthEvents = true;
             }
             else
@@ -195,7 +194,7 @@ namespace MemToolApp.View
                 Info.Log.LogInfo("EventEditDialog_Ok() edit " + Event.Summary);
             }
             // if note type and no descriptor use default
-            if ((Event.Type == MemoryToolEvent.EventType.MemoryToolTrigger) && string.IsNullOrEmpty(Event.Description))
+            if ((Event.Type == MemoryToolEvent.EventType.Note) && string.IsNullOrEmpty(Event.Description))
             {
                 // This runs after InsertEvent, so the default text uses the event number at that
                 // point. It applies only to triggers left without a description.

@@ -8,7 +8,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using Fenrivel.Mvvm;
 using MemToolApp.Model;
-using MemToolApp.Tool;
 using Xceed.Wpf.Toolkit;
 
 namespace MemToolApp.View

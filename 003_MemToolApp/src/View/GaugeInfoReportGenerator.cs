@@ -5,7 +5,7 @@ using MemToolApp.Model;
 using Lorvarix.MemoryToolLib;
 using System.Windows.Controls;
 using MemToolApp.Converters;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using System.ComponentModel;
 
 

@@ -1,7 +1,6 @@
 using SciChart.Charting.Model.DataSeries;
 using SciChart.Charting.Visuals;
 using SciChart.Charting.Visuals.Annotations;
-using MemToolApp.Properties;
 using SciChart.Charting.Visuals.Axes;
 using System.Windows.Media;
 using System.Linq;

@@ -9,7 +9,6 @@ using SciChart.Data.Model;
 using SciChart.Charting;
 using SciChart.Core.Extensions;
 using SciChart.Core.Framework;
-using Fenrivel.General;
 using Fenrivel.Mvvm;
 using System;
 using System.Linq;
@@ -25,7 +24,6 @@ using System.Net.NetworkInformation;
 using Newtonsoft.Json;
 using Lorvarix.MemoryToolLib;
 using MemToolApp.Model;
-using MemToolApp.Viewer;
 
 
 namespace MemToolApp.View
@@ -565,7 +563,7 @@ namespace MemToolApp.View
             {
                 // Only a change to the time label format forces a redraw. Other format changes are
                 // ignored here.
-                case nameof(Formats.TimeAxisFormat):
+                case nameof(DateTimeFormats.TimeAxisFormat):
                     {
                         Chart.InvalidateElement();
                         break;

@@ -3,7 +3,6 @@ using SciChart.Charting.Visuals.RenderableSeries;
 using System;
 using System.Windows;
 using Fenrivel.Mvvm;
-using Fenrivel.General;
 using MemToolApp.Model;
 
 namespace MemToolApp.View

@@ -2,7 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 
 using Fenrivel.Mvvm;
-using LoggingLib;
+using Fenrivel.Logger;
 
 namespace MemToolApp.View
 {

@@ -282,9 +282,9 @@ namespace MemToolApp.View
             {
                 switch(ev.Type)
                 {
-                    case MemoryToolEvent.EventType.STOP:
-                    case MemoryToolEvent.EventType.END_PSTEP:
-                    case MemoryToolEvent.EventType.THRESHOLD_BELOW:
+                    case MemoryToolEvent.EventType.PowerInterrupt:
+                    case MemoryToolEvent.EventType.StopRecording:
+                    case MemoryToolEvent.EventType.BelowThreshold:
                         Info.Log.LogVerbose("PressureTemperaturePlotStartNewPlot(): " + ev.Type + " Event " + e + " found: " + ev.TimeStamp);
                         // The 0.1 ms offset places the gap point just after the event time, so a
                         // sample stamped exactly at the stop is still drawn before the break.
@@ -583,20 +583,20 @@ namespace MemToolApp.View
             {
                 Info.Log.LogTrace("CreateEventAnnotation(" + e.EventNumber + ") type=" + e.Type);
                 bool pointEvent = false;
-                // An event with a depth value is always turned into USER_DEF, which changes the
+                // An event with a depth value is always turned into a Depth event, which changes the
                 // event's own type and not just the marker.
                 if (!Double.IsNaN(e.Depth))
                 {
-                    e.Type = MemoryToolEvent.EventType.USER_DEF;
+                    e.Type = MemoryToolEvent.EventType.Depth;
                 }
                 // For these point events, the marker height is taken from the recorded sample at
                 // the event time rather than the event's stored value, so the marker sits on the
                 // line.
-                if (e.Type == MemoryToolEvent.EventType.END_PSTEP ||
-                    e.Type == MemoryToolEvent.EventType.START_PSTEP ||
-                    e.Type == MemoryToolEvent.EventType.STOP ||
-                    e.Type == MemoryToolEvent.EventType.THRESHOLD_ABOVE ||
-                    e.Type == MemoryToolEvent.EventType.THRESHOLD_BELOW)
+                if (e.Type == MemoryToolEvent.EventType.StopRecording ||
+                    e.Type == MemoryToolEvent.EventType.StartRecording ||
+                    e.Type == MemoryToolEvent.EventType.PowerInterrupt ||
+                    e.Type == MemoryToolEvent.EventType.AboveThreshold ||
+                    e.Type == MemoryToolEvent.EventType.BelowThreshold)
                 {
                     pointEvent = true;
                 }
@@ -855,7 +855,7 @@ namespace MemToolApp.View
 
                 EventEditWindow dlg = new EventEditWindow(this);
                 dlg.IsEdit = false;
-                ActiveEvent = new MemoryToolEvent(timeStamp, MemoryToolEvent.EventType.NOTE, pressure, temperature, Double.NaN);
+                ActiveEvent = new MemoryToolEvent(timeStamp, MemoryToolEvent.EventType.Note, pressure, temperature, Double.NaN);
                 ActiveEvent.Time = ActiveRecording.RecordingStartTime + timeStamp;
                 ActiveEvent.Description = "";
 
@@ -1054,7 +1054,7 @@ namespace MemToolApp.View
                     UpdateEventAnnotations();
                     PTChart.InvalidateElement();
                     break;
-                case "PressureThreshold":
+                case "DisplayPressureThreshold":
                     // While a load is running, a threshold change does not restart the plot, and
                     // the new setting is not applied until the next restart.
                     if (!PlotLoading)
@@ -1165,21 +1165,21 @@ namespace MemToolApp.View
                     SelectEvent();
                     break;
                 case "ShowNoteEvents":
-                    ShowEventAnnotations(MemoryToolEvent.EventType.NOTE, ActiveRecording.ShowNoteEvents);
+                    ShowEventAnnotations(MemoryToolEvent.EventType.Note, ActiveRecording.ShowNoteEvents);
                     break;
                 case "ShowDepthEvents":
-                    ShowEventAnnotations(MemoryToolEvent.EventType.USER_DEF, ActiveRecording.ShowDepthEvents);
+                    ShowEventAnnotations(MemoryToolEvent.EventType.Depth, ActiveRecording.ShowDepthEvents);
                     break;
                 case "ShowStartStopEvents":
-                    ShowEventAnnotations(MemoryToolEvent.EventType.START_PSTEP, ActiveRecording.ShowStartStopEvents);
-                    ShowEventAnnotations(MemoryToolEvent.EventType.END_PSTEP, ActiveRecording.ShowStartStopEvents);
+                    ShowEventAnnotations(MemoryToolEvent.EventType.StartRecording, ActiveRecording.ShowStartStopEvents);
+                    ShowEventAnnotations(MemoryToolEvent.EventType.StopRecording, ActiveRecording.ShowStartStopEvents);
                     break;
                 case "ShowThresholdEvents":
-                    ShowEventAnnotations(MemoryToolEvent.EventType.THRESHOLD_ABOVE, ActiveRecording.ShowThresholdEvents);
-                    ShowEventAnnotations(MemoryToolEvent.EventType.THRESHOLD_BELOW, ActiveRecording.ShowThresholdEvents);
+                    ShowEventAnnotations(MemoryToolEvent.EventType.AboveThreshold, ActiveRecording.ShowThresholdEvents);
+                    ShowEventAnnotations(MemoryToolEvent.EventType.BelowThreshold, ActiveRecording.ShowThresholdEvents);
                     break;
                 case "ShowPowerEvents":
-                    ShowEventAnnotations(MemoryToolEvent.EventType.STOP, ActiveRecording.ShowPowerEvents);
+                    ShowEventAnnotations(MemoryToolEvent.EventType.PowerInterrupt, ActiveRecording.ShowPowerEvents);
                     break;
             }
         }

@@ -14,7 +14,6 @@ using OpenFileDialog = System.Windows.Forms.OpenFileDialog;
 using Lorvarix.MemoryToolLib;
 using Lorvarix.MemoryToolLib.Utils;
 using MemToolApp.ViewModel;
-using Lorvarix.GaugeTool.VirtualInterfaceThreaded;
 using i2cBridge;
 using System.Windows.Media;
 
@@ -81,7 +80,7 @@ namespace MemToolApp.View
                         if (viewModel.ActiveProgram != null && viewModel.ActiveProgram.IsDirty == true)
                         {
                             string msg;
-                            if (Cfg.CurrentUserMode == AppConfig.UserMode.Basic)
+                            if (Cfg.CurrentUserMode == UserMode.Basic)
                             {
                                 msg = Resx.Main.OnProgramCreate_Modified_Program_Message_Basic;
                             }

@@ -30,7 +30,7 @@ namespace MemToolApp.View
         private const double EVENT_TEMP_WIDTH = 80;
         private const double EVENT_DEPTH_WIDTH = 80;
 
-        private Gauge ProgrammedGauge;
+        private ActiveGauge ProgrammedGauge;
 
         private Image Logo;
         private double LogoWidth;
@@ -42,7 +42,7 @@ namespace MemToolApp.View
 
         private MemoryToolProgram TheProgram;
 
-        public ProgramReportGenerator(MemoryToolProgram program, Gauge gauge) : base()
+        public ProgramReportGenerator(MemoryToolProgram program, ActiveGauge gauge) : base()
         {
             AppInfo.Log.LogTrace("ProgramReportGenerator::ProgramReportGenerator() Enter");
             LogoCell = null;
@@ -316,10 +316,10 @@ namespace MemToolApp.View
             {
                 switch (TheProgram.StartMode)
                 {
-                    case ProgramStep.PressureStartModeType.InternalTrigger:
+                    case ProgramStep.PressureStartModeType.Threshold:
                         thresholdType = Main.PressureStartMode_Threshold;
                         break;
-                    case ProgramStep.PressureStartModeType.ExternalTrigger:
+                    case ProgramStep.PressureStartModeType.Trigger:
                         thresholdType = Main.PressureStartMode_Trigger;
                         break;
                     default:
@@ -336,8 +336,8 @@ namespace MemToolApp.View
             row.Cells.Add(cell);
 
             // The threshold value is added as a third cell only when a single-step program has a
-            // start mode other than NA.
-            if (TheProgram.StepCount == 1 && TheProgram.StartMode != ProgramStep.PressureStartModeType.NA)
+            // start mode other than None.
+            if (TheProgram.StepCount == 1 && TheProgram.StartMode != ProgramStep.PressureStartModeType.None)
             {
                 cell = new TableCell(new Paragraph(new Run((string)pressureConvert.Convert(TheProgram.PressureThreshold, null, null, currentCulture))));
                 row.Cells.Add(cell);

@@ -5,8 +5,6 @@ using GalaSoft.MvvmLight;
 using Xceed.Wpf.Toolkit;
 using Fenrivel.Mvvm;
 using MemToolApp.Model;
-using MemToolLib;
-using MemToolApp.Controls;
 
 namespace MemToolApp.View
 {

@@ -2,7 +2,6 @@ using SciChart.Charting.Model.DataSeries;
 using SciChart.Charting.Visuals.RenderableSeries;
 using System.Windows;
 using Fenrivel.Mvvm;
-using Fenrivel.General;
 
 namespace MemToolApp.View
 {

@@ -151,7 +151,7 @@ namespace MemToolApp.View
         private void DownloadButton_Click(object sender, RoutedEventArgs e)
         {
             Info.Log.LogInfo("UpdateDialog.DownloadButton_Click()");
-            System.Diagnostics.Process.Start(this.UpdateInfo.DownloadURL);
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(this.UpdateInfo.DownloadURL) { UseShellExecute = true });
             this.DialogResult = true;
         }
 

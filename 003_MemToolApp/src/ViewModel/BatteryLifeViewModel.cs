@@ -3,7 +3,7 @@ using MemToolApp.Model;
 using Lorvarix.MemoryToolLib;
 using Lorvarix.SmartBattery;
 using Lorvarix.SmartBattery.Model;
-using Resx;
+using MemToolApp.Resx;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -253,9 +253,7 @@ namespace MemToolApp.ViewModel
                     msg += ActiveGauge.IsRecording ? "recording" : "not recording";
                     break;
 
-                // The event name is "TransferringData" while the property read is TransferingData;
-                // this case fires only if the gauge raises that exact string.
-                case "TransferringData":
+                case "TransferingData":
                     msg += ActiveGauge.TransferingData ? "transferring" : "not transferring";
                     break;
 

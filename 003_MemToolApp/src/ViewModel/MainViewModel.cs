@@ -172,7 +172,7 @@ namespace MemToolApp.ViewModel
                     Info.Log.LogInfo("OpenFinalReportRecordingMethod: Recording already added, " + rec.Summary);
                 }
             }
-            else if (RecordingBrowserModel.ErrorState != RecordingBrowserViewModel.OpenError.NONE)
+            else if (RecordingBrowserModel.ErrorState != RecordingBrowserViewModel.OpenError.None)
             {
                 if (RecordingBrowserModel.ErrorState == RecordingBrowserViewModel.OpenError.InvalidFile)
                 {

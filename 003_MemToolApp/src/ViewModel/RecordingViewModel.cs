@@ -2,7 +2,7 @@ using Fenrivel.Mvvm;
 using MemToolApp.Model;
 using MemToolApp.View;
 using Lorvarix.MemoryToolLib;
-using Resx;
+using MemToolApp.Resx;
 using System;
 using System.IO;
 

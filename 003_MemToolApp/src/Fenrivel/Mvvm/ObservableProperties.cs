@@ -1,4 +1,5 @@
 using System;
+using System.Linq.Expressions;
 using System.Runtime.CompilerServices;
 using System.ComponentModel;
 
@@ -37,6 +38,14 @@ namespace Fenrivel.Mvvm
             return (result);
         }
 
+        /// <summary>
+        /// The same as above, with the property named by an expression such as () => this.Prop.
+        /// </summary>
+        protected bool SetValue<t>(ref t currentvalue, t newvalue, Expression<Func<t>> property)
+        {
+            return SetValue(ref currentvalue, newvalue, ((MemberExpression)property.Body).Member.Name);
+        }
+
         protected bool SetDateTimeValue(ref DateTime currentvalue, DateTime newvalue, [CallerMemberName] string name = null)
         {
             // Years before MinYear become 1 Jan 1901, so DateTime.MinValue (year 1) is stored as
@@ -66,9 +75,9 @@ namespace Fenrivel.Mvvm
 
         public event PropertyChangedEventHandler PropertyChanged;
 
-        protected void OnPropertyChanged([CallerMemberName] string name = null)
+        protected void OnPropertyChanged([CallerMemberName] string propertyName = null)
         {
-            if (PropertyChanged != null) PropertyChanged(this, new PropertyChangedEventArgs(name));
+            if (PropertyChanged != null) PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
         }
 
         #endregion

@@ -52,4 +52,11 @@ namespace Microsoft.Shell
             }
         }
     }
+
+    /// <summary>
+    /// Window message numbers for MessageHandler. No handler is installed, so none is listed.
+    /// </summary>
+    internal enum WM : uint
+    {
+    }
 }
