@@ -1016,11 +1016,11 @@ namespace Lorvarix.MemoryToolLib
                     evt.TimeStamp <= endTimeStamp)
                 {
                     evt.TimeStamp -= startTimeStamp;
-                    evt.EventNumber = i + 1;
                     newEvents.Add(evt);
                 }
             }
             Events = newEvents;
+            ReNumberEvents();
 
             // Regenerate new high and low min values.
             double minp = double.MaxValue;
