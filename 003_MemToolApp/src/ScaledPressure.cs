@@ -97,24 +97,14 @@ namespace MemToolApp
                 Info.Log.LogInfo("Setting Pressure Units = " + value);
                 if (SetValue(ref _Units, value))
                 {
-                    DeltaUnits = (PressureDeltaUnits)((int)value / 2);
                     UpdateStrings();
                 }
             }
         }
 
-        private PressureDeltaUnits _DeltaUnits;
-        [JsonIgnore]
-        public PressureDeltaUnits DeltaUnits
+        private PressureDeltaUnits DeltaUnits
         {
-            get
-            {
-                return _DeltaUnits;
-            }
-            private set
-            {
-                SetValue(ref _DeltaUnits, value);
-            }
+            get { return (PressureDeltaUnits)((int)Units / 2); }
         }
 
         private bool IsGauge

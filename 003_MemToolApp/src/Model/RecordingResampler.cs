@@ -15,7 +15,6 @@ namespace MemToolApp.Model
         /// Time since the start of the reference recording.
         /// </summary>
         public TimeSpan TimeStamp { get; set; }
-        public DateTime Time { get; set; }
         public double Pressure1 { get; set; }
         public double Temperature1 { get; set; }
         public double Pressure2 { get; set; }
@@ -62,7 +61,6 @@ namespace MemToolApp.Model
                 var row = new DualDataSample
                 {
                     TimeStamp = reference.Timestamp,
-                    Time = ReferenceRecording.RecordingStartTime + reference.Timestamp,
                     Pressure1 = reference.Pressure,
                     Temperature1 = reference.Temperature,
                     Pressure2 = double.NaN,
