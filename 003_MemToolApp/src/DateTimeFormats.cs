@@ -11,13 +11,14 @@ namespace MemToolApp
     /// </summary>
     public class DateTimeFormats : ObservableProperties
     {
-        private static readonly string[] _DateFormats = { "yyyy-MM-dd", "MM/dd/yyyy", "dd/MM/yyyy", "dd.MM.yyyy" };
-        private static readonly string[] _TimeFormats = { "HH:mm:ss", "HH:mm:ss.fff", "hh:mm:ss tt" };
+        // The settings combo boxes list these, in index order.
+        public static readonly string[] DateFormatList = { "yyyy-MM-dd", "MM/dd/yyyy", "dd/MM/yyyy", "dd.MM.yyyy" };
+        public static readonly string[] TimeFormatList = { "HH:mm:ss", "HH:mm:ss.fff", "hh:mm:ss tt" };
         // {0} is the date format, {1} the time format.
         private static readonly string[] _DateTimeFormats = { "{0} {1}", "{1} {0}" };
         // Per time stamp index: the units shown in headers and the time axis format, where "{0}"
         // and "{1}" stand for the date and time formats.
-        private static readonly string[] _TimeStampUnits = { "d.hh:mm:ss", "s", "min", "h" };
+        public static readonly string[] TimeStampUnitList = { "d.hh:mm:ss", "s", "min", "h" };
         private static readonly string[] _TimeAxisFormats = { "{1}", "{1}", "{0} {1}", "{0} {1}" };
 
         private AppInfo Info = AppInfo.Instance;
@@ -60,7 +61,7 @@ namespace MemToolApp
             get { return _DateFormatIndex; }
             set
             {
-                if (SetValue(ref _DateFormatIndex, ValidIndex(value, _DateFormats)))
+                if (SetValue(ref _DateFormatIndex, ValidIndex(value, DateFormatList)))
                 {
                     Info.Log.LogInfo("Date Format = " + DateFormat);
                     OnPropertyChanged(nameof(DateFormat));
@@ -76,7 +77,7 @@ namespace MemToolApp
             get { return _TimeFormatIndex; }
             set
             {
-                if (SetValue(ref _TimeFormatIndex, ValidIndex(value, _TimeFormats)))
+                if (SetValue(ref _TimeFormatIndex, ValidIndex(value, TimeFormatList)))
                 {
                     Info.Log.LogInfo("Time Format = " + TimeFormat);
                     OnPropertyChanged(nameof(TimeFormat));
@@ -105,7 +106,7 @@ namespace MemToolApp
             get { return _TimeStampFormatIndex; }
             set
             {
-                if (SetValue(ref _TimeStampFormatIndex, ValidIndex(value, _TimeStampUnits)))
+                if (SetValue(ref _TimeStampFormatIndex, ValidIndex(value, TimeStampUnitList)))
                 {
                     Info.Log.LogInfo("Time Stamp Units = " + TimeStampUnits);
                     OnPropertyChanged("TimeStampFormat");
@@ -117,10 +118,10 @@ namespace MemToolApp
         }
 
         [JsonIgnore]
-        public string DateFormat { get { return _DateFormats[DateFormatIndex]; } }
+        public string DateFormat { get { return DateFormatList[DateFormatIndex]; } }
 
         [JsonIgnore]
-        public string TimeFormat { get { return _TimeFormats[TimeFormatIndex]; } }
+        public string TimeFormat { get { return TimeFormatList[TimeFormatIndex]; } }
 
         [JsonIgnore]
         public string DateTimeFormat { get { return string.Format(_DateTimeFormats[DateTimeFormatIndex], DateFormat, TimeFormat); } }
@@ -132,7 +133,7 @@ namespace MemToolApp
         public string TimeStampTitle { get { return Resx.Main.Parameter_TimeStamp + " : " + TimeStampUnits; } }
 
         [JsonIgnore]
-        public string TimeStampUnits { get { return _TimeStampUnits[TimeStampFormatIndex]; } }
+        public string TimeStampUnits { get { return TimeStampUnitList[TimeStampFormatIndex]; } }
 
         public string ToDateString(DateTime dateTime, IFormatProvider provider = null)
         {

@@ -14,7 +14,6 @@ namespace MemToolApp
 	public partial class GradientDialog : ObservableUserControl
 	{
 		public AppInfo Info { get; private set; }
-		public RecordingManager Recordings { get; private set; }
 		public Recording ActiveRecording { get; private set; }
 
 		public GradientDialog()
@@ -24,8 +23,7 @@ namespace MemToolApp
 			LayoutRoot.DataContext = this;
 
 			Info = AppInfo.Instance;
-			Recordings = RecordingManager.Instance;
-			ActiveRecording = Recordings.ActiveRecording;
+			ActiveRecording = RecordingManager.Instance.ActiveRecording;
 			ActiveRecording.PropertyChanged += ActiveRecording_PropertyChanged;
 
 			Loaded += GradientDialog_Loaded;

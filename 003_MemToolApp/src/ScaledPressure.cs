@@ -118,17 +118,12 @@ namespace MemToolApp
         [JsonIgnore]
         public string DefaultTitle { get; private set; }
 
-        [JsonIgnore]
-        public string DefaultHeader { get; private set; }
-
         private void UpdateStrings()
         {
             UnitsStr = TypeDescriptor.GetConverter(Units).ConvertToString(Units);
             DefaultTitle = Resx.Main.Parameter_Pressure + " : " + UnitsStr;
-            DefaultHeader = Resx.Main.Parameter_Pressure + "(" + UnitsStr + ")";
             OnPropertyChanged(nameof(UnitsStr));
             OnPropertyChanged(nameof(DefaultTitle));
-            OnPropertyChanged(nameof(DefaultHeader));
         }
 
         private void CultureManager_UICultureChanged(object sender, EventArgs e)

@@ -236,6 +236,8 @@ namespace MemToolApp.View
         private void StartNewPlot(int recordingIndex, bool init)
         {
             Info.Log.LogTrace($"TwoGaugePlot.StartNewPlot({recordingIndex})");
+            // Until the plot is first loaded there is no Base; TwoGaugePlot_Loaded starts the plots then.
+            if (Base == null) return;
 
             // NOTE: Call these in the following order during initialization of new data
             StopPlotLoad(recordingIndex);

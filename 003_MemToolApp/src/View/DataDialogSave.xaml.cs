@@ -49,6 +49,7 @@ namespace MemToolApp.View
             // below tracks changes to this recording only, not a later change of active recording.
             ActiveRecording = Recordings.ActiveRecording;
             ActiveRecording.PropertyChanged += ActiveRecordingChangeHandler;
+            Cfg.PropertyChanged += Cfg_PropertyChangeHandler;
             ClearSaveStatus();
             // Range mode is the starting choice. The setter also fills in the start time and
             // description for that mode.

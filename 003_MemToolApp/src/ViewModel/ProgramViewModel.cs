@@ -1,5 +1,5 @@
 using Fenrivel.Mvvm;
-using GalaSoft.MvvmLight.Command;
+using GalaSoft.MvvmLight.CommandWpf;
 using MemToolApp.Model;
 using MemToolApp.View;
 using Lorvarix.MemoryToolLib;
@@ -100,6 +100,7 @@ namespace MemToolApp.ViewModel
             {
                 if (SetValue(ref _BatteryType, value) && value != null)
                 {
+                    BatteryLife.BatteryType = value;
                     BatteryLife.SelectBatteryType(value);
                 }
             }
