@@ -202,7 +202,7 @@ namespace Lorvarix.MemoryToolLib
         public int NewSamplesRead
         {
             get { return _newSamplesRead; }
-            private set { SetValue(ref _newSamplesRead, value); }
+            private set { if (SetValue(ref _newSamplesRead, value)) OnPropertyChanged(nameof(TransferTimeEstimate)); }
         }
 
         private double _transferPercentComplete;
@@ -651,7 +651,9 @@ namespace Lorvarix.MemoryToolLib
             RecentSample = ToSample(rsp.Param1, rsp.Param2, TimeSpan.Zero, 0, 0);
 
             OnPropertyChanged(nameof(RawMemoryZones));
+            OnPropertyChanged(nameof(TotalSamplesOnTool));
             OnPropertyChanged(nameof(NewSamplesOnTool));
+            OnPropertyChanged(nameof(TransferTimeEstimate));
             OnPropertyChanged(nameof(Synchronized));
             OnPropertyChanged(nameof(LatestRecordingHash));
         }

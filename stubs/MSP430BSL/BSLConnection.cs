@@ -53,10 +53,8 @@ namespace MSP430BSL
                 switch (cmd.Code)
                 {
                     case BSLCommand.CMD_Code.UploadPasswordAndCheckAccess:
-                        // The image starts erased, not holding the firmware of the tool that entered the loader:
-                        // until a vector table has been written, any 32-byte password opens it.
-                        _unlocked = cmd.Data != null && cmd.Data.Length == 32 &&
-                            (Memory.Skip(VectorTable).All(b => b == 0xFF) || cmd.Data.SequenceEqual(Memory.Skip(VectorTable)));
+                        // The vector table as it stands: all 0xFF while the image is erased.
+                        _unlocked = cmd.Data != null && cmd.Data.SequenceEqual(Memory.Skip(VectorTable));
                         success = _unlocked;
                         break;
                     case BSLCommand.CMD_Code.ReportInformationFlash:

@@ -15,20 +15,11 @@ namespace MSP430BSL
         public int RecentAddress { get; private set; }
     }
 
-    /// <summary>The four 64-byte segments of the information flash.</summary>
+    /// <summary>The four 64-byte segments of the information flash; nothing reads them back.</summary>
     public class InfoFlashData : EventArgs
     {
         public InfoFlashData(byte[] segA, byte[] segB, byte[] segC, byte[] segD)
         {
-            SegA = segA;
-            SegB = segB;
-            SegC = segC;
-            SegD = segD;
         }
-
-        public byte[] SegA { get; private set; }
-        public byte[] SegB { get; private set; }
-        public byte[] SegC { get; private set; }
-        public byte[] SegD { get; private set; }
     }
 }

@@ -23,7 +23,6 @@ namespace SciChart.Charting.Visuals.Axes
 
     public interface IAxisCore
     {
-        string Id { get; set; }
     }
 
     public interface IAxis : IAxisCore

@@ -77,7 +77,6 @@ namespace SciChart.Charting.ChartModifiers
     public class YAxisDragModifier : ChartModifierBase
     {
         public string AxisId { get; set; }
-        public string YAxisId { get; set; }
     }
 
     public class RolloverModifier : ChartModifierBase

@@ -32,7 +32,6 @@ namespace ToolSimulator
         private readonly List<byte> _request = new List<byte>();
         private readonly Queue<byte> _reply = new Queue<byte>();
         private readonly Stopwatch _realClock = Stopwatch.StartNew();
-        private readonly bool[] _sensorOn = new bool[2];
         private double _lastReal;
         private double _toolSeconds;
         private uint _pointer;
@@ -220,11 +219,8 @@ namespace ToolSimulator
                     Reply(name, "0X" + Hex(arg).ToString("X2"));
                     break;
                 case MessageType.PX:
-                    if (!read)
-                    {
-                        _pointer = Hex(arg);
-                    }
-                    Reply(name, read ? "0X" + _pointer.ToString("X8") : "1");
+                    _pointer = Hex(arg);
+                    Reply(name, "1");
                     break;
                 case MessageType.PA:
                     if (read)
@@ -245,22 +241,8 @@ namespace ToolSimulator
                     uint start = Hex(arg.Substring(0, 8));
                     Reply(name, "0X" + Crc32(Load(start, (int)(Hex(arg.Substring(8)) - start + 1))).ToString("X8"));
                     break;
-                case MessageType.PR:
-                case MessageType.TR:
                 case MessageType.PT:
-                    string p = PressureCounts(Now()).ToString("X6"), t = TemperatureCounts(Now()).ToString("X6");
-                    Reply(name, "0X" + (type == MessageType.PR ? p : type == MessageType.TR ? t : p + t));
-                    break;
-                case MessageType.PN:
-                case MessageType.TN:
-                    int sensor = type == MessageType.PN ? 0 : 1;
-                    _sensorOn[sensor] |= !read;
-                    Reply(name, read ? (_sensorOn[sensor] ? "0X01" : "0X00") : "1");
-                    break;
-                case MessageType.PS:
-                case MessageType.TS:
-                    _sensorOn[type == MessageType.PS ? 0 : 1] = false;
-                    Reply(name, string.Empty);
+                    Reply(name, "0X" + PressureCounts(Now()).ToString("X6") + TemperatureCounts(Now()).ToString("X6"));
                     break;
                 case MessageType.ED:
                 case MessageType erase when erase >= MessageType.E1 && erase <= MessageType.E6:

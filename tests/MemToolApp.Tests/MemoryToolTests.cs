@@ -105,9 +105,8 @@ namespace MemToolApp.Tests
             Assert.Equal(MemoryToolErrorCode.Quartz_Read_Failure, recording.ErrorLog.Single().ErrorCode);
 
             await tool.EraseErrorLog();
-            recording.UpdatePropertyFromMemoryTool(nameof(MemoryTool.RawMemoryZones), tool);
 
-            Assert.False(recording.HasErrors);
+            Assert.False(new MemoryToolRecording(tool).HasErrors);
         }
 
         [Fact]

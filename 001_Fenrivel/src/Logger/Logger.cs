@@ -467,9 +467,10 @@ namespace Fenrivel.Logger
 		public string ZipLogDir( string outDir )
 		{
 			// construct the zip file
+			string zipOut = outDir + Path.DirectorySeparatorChar;
 			// The second-resolution timestamp means two calls in the same second replace each
 			// other's zip.
-			string zipOut = Path.Combine( outDir, BaseName + "_logs_" + DateTime.Now.ToString( "yyyyMMdd_HHmmss" ) + ".zip" );
+			zipOut += BaseName + "_logs_" + DateTime.Now.ToString( "yyyyMMdd_HHmmss" ) + ".zip";
 
 			return ZipLogFile( zipOut );
 		}

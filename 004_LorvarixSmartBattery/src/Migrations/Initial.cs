@@ -89,11 +89,6 @@ namespace Lorvarix.SmartBattery.Migrations
 
 		protected override void Down(MigrationBuilder migrationBuilder)
 		{
-			migrationBuilder.DropTable(name: "Batteries");
-			migrationBuilder.DropTable(name: "BatterySelfDischarges");
-			migrationBuilder.DropTable(name: "BatterySpecifications");
-			migrationBuilder.DropTable(name: "Jobs");
-			migrationBuilder.DropTable(name: "ToolCurrents");
 		}
 
 		/// <summary>
