@@ -38,8 +38,6 @@ namespace MemToolApp
         /// </summary>
         public MainWindow(string initialFile = null)
         {
-            InitializeComponent();
-
             Info = AppInfo.Instance;
             InitialFile = initialFile;
 
@@ -49,6 +47,8 @@ namespace MemToolApp
             Cfg.Screen.PropertyChanged += Screen_PropertyChanged;
             // Runs once here so the resources exist before any XAML binding reads them.
             UpdateDynamicResources();
+
+            InitializeComponent();
 
             // Set before any recording is created or deserialized, so saves default to the user's
             // recordings folder.
