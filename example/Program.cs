@@ -82,7 +82,7 @@ namespace Example
                 return 1;
             }
             Console.WriteLine("Download : {0} samples, {1} events, {2} battery job(s){3}", recording.TotalSamples, recording.TotalEvents, recording.BatteryJobs.Count,
-                string.Concat(recording.BatteryJobs.Select(j => string.Format(" [battery {0}: {1:F3} mAh, {2} samples]", j.SerialNumber, j.Usage, j.SampleCount))));
+                string.Concat(recording.BatteryJobs.Select(j => string.Format(" [battery {0}: {1:F3} mAh, {2} samples]", j.SerialNumber, j.Usage * 1000, j.SampleCount))));
 
             string path = Path.Combine(folder, recording.CreateFileName());
             recording.SerializeToFile(path, true);

@@ -753,7 +753,7 @@ namespace Lorvarix.MemoryToolLib
 
         /// <summary>
         /// One job per battery: the tool's average current (nearest tabled scan rate and temperature)
-        /// times the run's hours.
+        /// times the run's hours, in Ah like the battery capacities (the table is in mA).
         /// </summary>
         private void AddBatteryJob(Dictionary<string, Job> jobs, RunRecord run, TimeSpan scanRate, double peak)
         {
@@ -767,7 +767,7 @@ namespace Lorvarix.MemoryToolLib
             TimeSpan duration = run.StopTime - run.StartTime;
             TimeSpan rate = MemoryToolCurrent.GetScanRates(ToolType).OrderBy(r => Math.Abs((r - scanRate).Ticks)).First();
             double temperature = MemoryToolCurrent.GetTemperatures(ToolType).OrderBy(t => Math.Abs(t - peak)).First();
-            job.Usage += MemoryToolCurrent.GetAverageCurrent(ToolType, temperature, rate) * duration.TotalHours;
+            job.Usage += MemoryToolCurrent.GetAverageCurrent(ToolType, temperature, rate) / 1000 * duration.TotalHours;
             job.SampleCount += (int)run.NumberOfSamples;
             job.Duration += duration;
             if (!double.IsNaN(peak)) job.PeakTemperature = Math.Max(job.PeakTemperature ?? peak, peak);

@@ -40,7 +40,7 @@ namespace MemToolApp.Tests
             Job job = recording.BatteryJobs.Single();
             Assert.Equal("BT0002001", job.SerialNumber);
             Assert.Equal(samples.Length, job.SampleCount);
-            Assert.True(job.Usage > 0);
+            Assert.InRange(job.Usage / job.Duration.TotalHours, 0.001, 0.01);   // Ah: a gauge draws a few mA
             recording.Name = "download_2001";
             recording.SaveBatteryJobs();
             Job stored = new BatteryRepository().Jobs().Single(j => j.SerialNumber == "BT0002001");
