@@ -40,10 +40,6 @@ namespace MemToolApp.View
 
             LayoutRoot.DataContext = this;
 
-            // Forces pressure units to the first enum value. Because SelectedItem is two-way
-            // bound, the screen pressure unit is overwritten each time the page is built.
-            this.PressureUnitsCB.SelectedIndex = 0;
-
             OnPropertyChanged(null);
 
             this.Loaded += new RoutedEventHandler(SettingsDialogScreen_Loaded);
