@@ -1,7 +1,8 @@
 // Stand-in for the Xceed Extended WPF Toolkit (a WPF control library no registry serves here): the date/time
 // picker, numeric spinners, colour picker, drop-down button and child window that MemToolApp uses. They are
 // plain controls that keep what is set on them: a picker or spinner is a text box for its Value, which binds
-// two-way by default and raises ValueChanged; a drop-down button opens its content in a popup; a child window
+// two-way by default and raises ValueChanged; a colour picker is a list of its standard colours for its
+// SelectedColor; a drop-down button opens its content in a popup; a child window
 // is shown by Show and hidden by Close.
 using System;
 using System.Collections;
@@ -94,11 +95,21 @@ namespace Xceed.Wpf.Toolkit
     {
         public static readonly RoutedEvent SelectedColorChangedEvent = EventManager.RegisterRoutedEvent(nameof(SelectedColorChanged),
             RoutingStrategy.Bubble, typeof(RoutedPropertyChangedEventHandler<Color?>), typeof(ColorPicker));
+        public static readonly DependencyProperty SelectedColorProperty = DependencyProperty.Register(nameof(SelectedColor), typeof(Color?), typeof(ColorPicker),
+            new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault,
+                (d, e) => ((ColorPicker)d).RaiseEvent(new RoutedPropertyChangedEventArgs<Color?>((Color?)e.OldValue, (Color?)e.NewValue, SelectedColorChangedEvent))));
 
         /// <summary>The standard colours start with black and white, as the program's settings page removes the first.</summary>
         public ColorPicker()
         {
             StandardColors = new ObservableCollection<ColorItem> { new ColorItem(Colors.Black, "Black"), new ColorItem(Colors.White, "White") };
+            // The look: a list of the standard colours by name, whose choice is SelectedColor.
+            FrameworkElementFactory list = new FrameworkElementFactory(typeof(ComboBox));
+            list.SetValue(ItemsControl.ItemsSourceProperty, StandardColors);
+            list.SetValue(ItemsControl.DisplayMemberPathProperty, nameof(ColorItem.Name));
+            list.SetValue(Selector.SelectedValuePathProperty, nameof(ColorItem.Color));
+            list.SetBinding(Selector.SelectedValueProperty, new Binding(nameof(SelectedColor)) { RelativeSource = RelativeSource.TemplatedParent, Mode = BindingMode.TwoWay });
+            Template = new ControlTemplate(typeof(ColorPicker)) { VisualTree = list };
         }
 
         public event RoutedPropertyChangedEventHandler<Color?> SelectedColorChanged
@@ -108,6 +119,12 @@ namespace Xceed.Wpf.Toolkit
         }
 
         public ObservableCollection<ColorItem> StandardColors { get; private set; }
+
+        public Color? SelectedColor
+        {
+            get { return (Color?)GetValue(SelectedColorProperty); }
+            set { SetValue(SelectedColorProperty, value); }
+        }
     }
 
     /// <summary>Shows its content; a click on it opens or closes DropDownContent in a popup below it.</summary>
