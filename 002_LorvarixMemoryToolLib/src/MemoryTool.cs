@@ -144,6 +144,8 @@ namespace Lorvarix.MemoryToolLib
         public ProgramStep GlobalProgamStep { get; private set; }
         public IEnumerable<ProgramStep> ProgramSteps { get; private set; }
         public IEnumerable<RunRecord> RunRecords { get; private set; }
+        /// <summary>The smart batteries of the tool's battery table that have a serial number.</summary>
+        public IEnumerable<Battery> Batteries { get; private set; } = new List<Battery>();
 
         /// <summary>
         /// Key 0 is the zone table, keys 1 to 5 the zones of tool parameters, coefficients, program,
@@ -666,8 +668,15 @@ namespace Lorvarix.MemoryToolLib
             for (int slot = 0; slot < BatteryTableSlots; slot++)
             {
                 int offset = BatteryTableOffset + slot * BatteryRecordSize;
-                batteries[slot] = new Battery { SerialNumber = AsciiField(zones[1], offset + Battery._SMART_BATTERY_FRAM_OFFSET_SN, Battery._SMART_BATTERY_SN_MAX_LEN) };
+                batteries[slot] = new Battery
+                {
+                    SerialNumber = AsciiField(zones[1], offset + Battery._SMART_BATTERY_FRAM_OFFSET_SN, Battery._SMART_BATTERY_SN_MAX_LEN),
+                    DateFirstUsed = TimeZeroReference.AddSeconds(ToolEncoding.DecodeUInt32(zones[1], offset + Battery._SMART_BATTERY_FRAM_OFFSET_DATE_FIRST_USED)),
+                    DateOfManufacture = TimeZeroReference.AddSeconds(ToolEncoding.DecodeUInt32(zones[1], offset + Battery._SMART_BATTERY_FRAM_OFFSET_DATE_MFG)),
+                    PartNumber = AsciiField(zones[1], offset + Battery._SMART_BATTERY_FRAM_OFFSET_PN, Battery._SMART_BATTERY_PN_LEN)
+                };
             }
+            Batteries = batteries.Where(b => b.SerialNumber.Length > 0).ToList();
 
             Calibration = new Calibration(new MemoryStream(zones[2]));
 

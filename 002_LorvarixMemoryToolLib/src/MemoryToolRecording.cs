@@ -116,6 +116,9 @@ namespace Lorvarix.MemoryToolLib
         [JsonProperty]
         public List<Job> BatteryJobs { get; protected set; }
 
+        // The tool's smart batteries, stored with the battery jobs.
+        private IEnumerable<Battery> _batteries = new List<Battery>();
+
         [JsonProperty]
         [ProtoMember(7)]
         public Calibration Calibration { get; protected set; }
@@ -346,6 +349,7 @@ namespace Lorvarix.MemoryToolLib
             PlotTitle                       = string.Empty;
             HobbsMeter                      = tool.HobbsMeter;
             BatteryJobs                     = new List<Job>();
+            _batteries                      = tool.Batteries;
             Calibration                     = tool.Calibration;
             GlobalProgramStep               = tool.GlobalProgamStep;
             ProgramSteps                    = tool.ProgramSteps;
@@ -420,12 +424,44 @@ namespace Lorvarix.MemoryToolLib
             // stays empty and never becomes Complete through a transfer.
             if (!tool.InvalidData)
             {
-                tool.NextDataSampleEvent += MemoryTool_NextDataSample;
-                tool.NextBatteryJob += MemoryTool_NextBatteryJob;
-                tool.NextMemoryToolEventEvent += MemoryTool_NextMemoryToolEvent;
-                tool.DataTransferCompleteEvent += MemoryTool_DataTransferComplete;
-                tool.DataTransferAbortedEvent += MemoryTool_DataTransferAborted;
+                ListenTo(tool);
             }
+        }
+
+        private void ListenTo(MemoryTool tool)
+        {
+            tool.NextDataSampleEvent += MemoryTool_NextDataSample;
+            tool.NextBatteryJob += MemoryTool_NextBatteryJob;
+            tool.NextMemoryToolEventEvent += MemoryTool_NextMemoryToolEvent;
+            tool.DataTransferCompleteEvent += MemoryTool_DataTransferComplete;
+            tool.DataTransferAbortedEvent += MemoryTool_DataTransferAborted;
+        }
+
+        /// <summary>
+        /// A saved recording takes the runs recorded since it was downloaded: it takes over the
+        /// tool's run records, zones, Hobbs meter and batteries, its arrays grow to the new total,
+        /// and it listens to the tool until the transfer ends and it is Complete again. Returns the
+        /// first run record the transfer reads.
+        /// </summary>
+        public int ResumeTransfer(MemoryTool tool)
+        {
+            int firstRunRecord = RunRecords.Count();
+            TotalSamples = SamplesAvailable + tool.RunRecords.Skip(firstRunRecord).Where(r => !r.Invalid).Sum(r => (int)r.NumberOfSamples);
+            RunRecords = tool.RunRecords;
+            RawMemoryZones = tool.RawMemoryZones;
+            HobbsMeter = tool.HobbsMeter;
+            _batteries = tool.Batteries;
+            PowerInterrupts = RunRecords.Count(r => r.Interrupted);
+            Array.Resize(ref _sampleSequence, TotalSamples);
+            Array.Resize(ref _rawSamples, TotalSamples);
+            _sampleWriteIndex = _sampleReadIndex = SamplesAvailable;
+            _maxPressure = MaxRecordedPressure;
+            _minPressure = MinRecordedPressure;
+            _maxTemperature = MaxRecordedTemperature;
+            _minTemperature = MinRecordedTemperature;
+            Complete = false;
+            ListenTo(tool);
+            return firstRunRecord;
         }
 
         public MemoryToolRecording(MemoryToolRecording source)
@@ -567,6 +603,7 @@ namespace Lorvarix.MemoryToolLib
 
             // Add all jobs to BatteryRepository
             SmartBattery.IBatteryRepository batteryRepository = new SmartBattery.BatteryRepository();
+            batteryRepository.AddBatteries(_batteries);
             batteryRepository.AddJobs(BatteryJobs);
         }
 

@@ -45,6 +45,8 @@ namespace MemToolApp.Tests
             recording.SaveBatteryJobs();
             Job stored = new BatteryRepository().Jobs().Single(j => j.SerialNumber == "BT0002001");
             Assert.Equal(("download_2001", "2001", samples.Length), (stored.DataFile, stored.ToolSerialNumber, stored.SampleCount));
+            Battery battery = new BatteryRepository().Batteries().Single(b => b.SerialNumber == "BT0002001");
+            Assert.Equal(("D22457-150", new DateTime(2024, 1, 15), new DateTime(2024, 1, 16)), (battery.PartNumber, battery.DateOfManufacture, battery.DateFirstUsed));
         }
     }
 
@@ -86,6 +88,30 @@ namespace MemToolApp.Tests
             Assert.Equal(recording.RunRecords.Count(), loaded.RunRecords.Count());
             Assert.True(loaded.Calibration.IsValid);
             Assert.Throws<InvalidOperationException>(() => recording.SerializeToFile(path));
+        }
+
+        [Fact]
+        public async Task SavedRecordingTakesTheResumedDownload()
+        {
+            MemoryTool tool = await ToolSession.Recorded(ToolSession.NewGauge("3002"));
+            MemoryToolRecording first = await ToolSession.Downloaded(tool);
+            string path = Path.Combine(dir, first.CreateFileName());
+            first.SerializeToFile(path);
+            await tool.StartRecording();                   // recorded again, not reprogrammed
+            await Task.Delay(30);
+            await tool.StopRecording();
+            Assert.False(tool.Synchronized);
+
+            MemoryToolRecording loaded = MemoryToolRecording.DeserializeFromFile(path);
+            await tool.TransferSampleData(loaded.ResumeTransfer(tool), false);
+
+            Assert.True(loaded.Complete && tool.Synchronized);
+            DataSample[] samples = loaded.SampleSequence.ToArray();
+            Assert.Equal(tool.TotalSamplesOnTool, samples.Length);
+            Assert.Equal(first.SampleSequence.Select(s => (s.Timestamp, s.Pressure)), samples.Take(first.TotalSamples).Select(s => (s.Timestamp, s.Pressure)));
+            Assert.Equal(Enumerable.Range(1, tool.RunRecords.Count()).Select(r => (uint)r), samples.Select(s => s.RunRecordNumber).Distinct());
+            Assert.All(samples.Skip(1).Zip(samples), pair => Assert.True(pair.First.Timestamp > pair.Second.Timestamp));
+            Assert.Equal(tool.RunRecords.Select(r => r.StartTime), loaded.Events.Where(e => e.Type == MemoryToolEvent.EventType.StartRecording).Select(e => e.TimeStamp));
         }
 
         [Fact]

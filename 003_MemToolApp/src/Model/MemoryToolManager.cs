@@ -619,7 +619,8 @@ namespace MemToolApp.Model
             {
                 MemoryToolRecording r = _repository.TryGetRecording(tool.SerialNumber, tool.LatestRecordingHash);
 
-                return r;
+                // A saved recording that is open already is used again, not opened twice.
+                return (r == null) ? null : RecordingManager.Instance.OpenRecording(r)?.MTRecording ?? r;
             });
 
             if (recording != null)
@@ -760,11 +761,15 @@ namespace MemToolApp.Model
 
                 case nameof(MemoryTool.LatestRecordingHash):
                     // The transfer resumes after the run records already saved for this hash, so
-                    // the sample data is not downloaded twice.
+                    // the sample data is not downloaded twice; the saved recording takes the new
+                    // runs and is saved again when it is complete.
                     var recording = await DiscoverRecording(tool);
                     if ((recording != null) && !tool.IsRecording && !tool.Synchronized && !tool.InvalidData)
                     {
-                        await tool.TransferSampleData(recording.RunRecords.Count(), false);
+                        int firstRunRecord = recording.ResumeTransfer(tool);
+                        recording.PropertyChanged += Recording_PropertyChanged;
+                        _activeRecordingsByTool.Add(tool, recording);
+                        await tool.TransferSampleData(firstRunRecord, false);
                     }
                     break;
 
@@ -833,8 +838,8 @@ namespace MemToolApp.Model
 
                         RecordingCompleteEvent?.Invoke(this, new RecordingArgs(recording));
 
-                        recording.SaveBatteryJobs();
                         await _repository.SaveRecording(recording);
+                        recording.SaveBatteryJobs();
                         AppConfig.Instance.AddToRecentRecordings(recording, recording.FullPath);
                         RecordingSavedEvent?.Invoke(this, new RecordingArgs(recording));
                         await BackupRecording(recording);
@@ -844,8 +849,8 @@ namespace MemToolApp.Model
         }
 
         /// <summary>
-        /// No backup is made without a backup path or a saved file. File.Copy without overwrite
-        /// throws if the backup file already exists.
+        /// No backup is made without a backup path or a saved file. The backup of a resumed
+        /// recording replaces the earlier one.
         /// </summary>
         private async Task BackupRecording(MemoryToolRecording recording)
         {
@@ -855,7 +860,7 @@ namespace MemToolApp.Model
                 await Task.Run(() =>
                 {
                     log.LogVerbose("MemoryToolManager.BackupRecording() to " + backupFullName);
-                    System.IO.File.Copy(recording.FullPath, backupFullName);
+                    System.IO.File.Copy(recording.FullPath, backupFullName, true);
                 });
             }
         }

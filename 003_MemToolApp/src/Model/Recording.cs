@@ -95,6 +95,7 @@ namespace MemToolApp.Model
         // changes to read/write properties will set IsDirty
         public string Summary { get { return _MTRecording.Summary; } }
         private MemoryToolRecording _MTRecording;
+        public MemoryToolRecording MTRecording { get { return _MTRecording; } }
 
         public Recording Reference { get; set; }
 

@@ -182,14 +182,23 @@ namespace MemToolApp.Model
         }
 
         /// <summary>
-        /// A download from a gauge has started: its recording opens as a Gauge recording and
-        /// becomes active.
+        /// The open recording of the same gauge and recording hash, or null.
+        /// </summary>
+        public Recording OpenRecording(MemoryToolRecording mtRecording)
+        {
+            return Recordings.FirstOrDefault(r => IsSame(r, mtRecording));
+        }
+
+        /// <summary>
+        /// A download from a gauge has started, or a gauge's saved recording was found: its
+        /// recording opens as a Gauge recording and becomes active. One already open (the manager
+        /// hands on its recording) is used again.
         /// </summary>
         private void MtManager_RecordingCreatedEvent(object sender, RecordingArgs e)
         {
             MvvmUtils.Invoke(() =>
             {
-                AddRecording(new Recording(e.Recording, Recording.RecordingType.Gauge), true);
+                AddRecording(Recordings.FirstOrDefault(r => r.MTRecording == e.Recording) ?? new Recording(e.Recording, Recording.RecordingType.Gauge), true);
             });
         }
 
