@@ -496,9 +496,9 @@ namespace Lorvarix.MemoryToolLib
             Events = new ObservableCollection<MemoryToolEvent>();
             foreach (var evt in source.Events)
             {
-                // The same event objects are shared with the source. They are not renumbered or
-                // subscribed here.
-                Events.Add(evt);
+                // Each event is copied, so clipping or editing the copy leaves the source's events
+                // alone. The copies are not renumbered or subscribed here.
+                Events.Add(JsonConvert.DeserializeObject<MemoryToolEvent>(JsonConvert.SerializeObject(evt)));
             }
             MaxRecordedPressure             = source.MaxRecordedPressure;
             MinRecordedPressure             = source.MinRecordedPressure;
@@ -513,10 +513,11 @@ namespace Lorvarix.MemoryToolLib
             TotalSamples                    = source.TotalSamples;
             TotalSampleTime                 = source.TotalSampleTime;
             // The array is sized to TotalSamples, and only the source's available samples are
-            // copied into it.
+            // copied into it, each as a sample of its own.
             _sampleSequence                 = new DataSample[TotalSamples];
             _rawSamples = new RawDataSample[0];
             source.CopyNSamples(0, _sampleSequence, 0, SamplesAvailable);
+            for (int i = 0; i < SamplesAvailable; i++) _sampleSequence[i] = new DataSample(_sampleSequence[i]);
             _updateQuantum                  = (TotalSamples < 8192) ? 256 : 1024;
             // Both indices are at the end, so the copy behaves as a finished transfer and accepts
             // no further samples.

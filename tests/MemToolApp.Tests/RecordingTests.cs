@@ -135,8 +135,11 @@ namespace MemToolApp.Tests
         [Fact]
         public async Task ClipKeepsTheRangeAndRenumbersEvents()
         {
-            MemoryToolRecording recording = await Download("3004");
-            recording.InsertEvent(new MemoryToolEvent(TimeSpan.FromSeconds(30)), true);
+            MemoryToolRecording source = await Download("3004");
+            source.InsertEvent(new MemoryToolEvent(TimeSpan.FromSeconds(30)), true);
+            var sourceSamples = source.SampleSequence.Select(s => s.Timestamp).ToArray();
+            var sourceEvents = source.Events.Select(e => (e.EventNumber, e.TimeStamp)).ToArray();
+            MemoryToolRecording recording = new MemoryToolRecording(source);     // Save range clips a copy
             DateTime start = recording.RecordingStartTime;
             DataSample[] kept = recording.SampleSequence.Skip(5).Take(20).ToArray();
             TimeSpan last = kept.Last().Timestamp;
@@ -153,6 +156,8 @@ namespace MemToolApp.Tests
 
             recording.DeleteEvent(recording.Events[1]);
             Assert.Equal(MemoryToolEvent.EventType.StartRecording, recording.Events.Single().Type);
+            Assert.Equal(sourceSamples, source.SampleSequence.Select(s => s.Timestamp));
+            Assert.Equal(sourceEvents, source.Events.Select(e => (e.EventNumber, e.TimeStamp)));
         }
 
         [Fact]

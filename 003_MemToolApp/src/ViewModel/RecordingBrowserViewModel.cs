@@ -150,9 +150,8 @@ namespace MemToolApp.ViewModel
 						if (rec != null)
 						{
 							selectedRecording = new Recording(rec, Recording.RecordingType.History);
+							AppConfig.Instance.AddToRecentRecordings(rec, SelectedRecordingMetaData.FullPath);
 						}
-
-						AppConfig.Instance.AddToRecentRecordings(rec, SelectedRecordingMetaData.FullPath);
 					}
 
 					if (selectedRecording != null)
