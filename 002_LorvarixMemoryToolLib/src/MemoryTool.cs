@@ -51,7 +51,7 @@ namespace Lorvarix.MemoryToolLib
 
         public delegate void NextDataSampleHandler(object sender, DataSample sample, ref RawDataSample raw);
 
-        #region Flash layout and command choices shared with the simulated tool (one place only)
+        #region Flash layout and command choices of the tool firmware
         private const uint ZoneTableAddress = 0;
         private const uint ZoneTableSize = 36;
         private const int SerialNumberOffset = 0;

@@ -12,8 +12,8 @@ namespace MemToolApp
     /// </summary>
     public sealed class AppInfo
     {
-        private static volatile AppInfo _Instance;
-        private static object _SyncRoot = new Object();
+        private static volatile AppInfo _instance;
+        private static object syncRoot = new Object();
 
         private AppInfo()
         {
@@ -55,17 +55,17 @@ namespace MemToolApp
         {
             get
             {
-                if (_Instance == null)
+                if (_instance == null)
                 {
-                    lock (_SyncRoot)
+                    lock (syncRoot)
                     {
-                        if (_Instance == null)
+                        if (_instance == null)
                         {
-                            _Instance = new AppInfo();
+                            _instance = new AppInfo();
                         }
                     }
                 }
-                return _Instance;
+                return _instance;
             }
         }
 

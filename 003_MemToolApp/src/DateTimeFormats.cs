@@ -14,8 +14,6 @@ namespace MemToolApp
         // The settings combo boxes list these, in index order.
         public static readonly string[] DateFormatList = { "yyyy-MM-dd", "MM/dd/yyyy", "dd/MM/yyyy", "dd.MM.yyyy" };
         public static readonly string[] TimeFormatList = { "HH:mm:ss", "HH:mm:ss.fff", "hh:mm:ss tt" };
-        // {0} is the date format, {1} the time format.
-        private static readonly string[] _DateTimeFormats = { "{0} {1}", "{1} {0}" };
         // Per time stamp index: the units shown in headers and the time axis format, where "{0}"
         // and "{1}" stand for the date and time formats.
         public static readonly string[] TimeStampUnitList = { "d.hh:mm:ss", "s", "min", "h" };
@@ -25,7 +23,6 @@ namespace MemToolApp
 
         private int _DateFormatIndex;
         private int _TimeFormatIndex;
-        private int _DateTimeFormatIndex;
         private int _TimeStampFormatIndex;
 
         /// <summary>
@@ -51,17 +48,13 @@ namespace MemToolApp
             TimeStampFormatIndex = 0;
         }
 
-        /// <summary>
-        /// An index outside its list falls back to 0, so a damaged settings file still gives a
-        /// usable format.
-        /// </summary>
         [JsonProperty]
         public int DateFormatIndex
         {
             get { return _DateFormatIndex; }
             set
             {
-                if (SetValue(ref _DateFormatIndex, ValidIndex(value, DateFormatList)))
+                if (SetValue(ref _DateFormatIndex, value))
                 {
                     Info.Log.LogInfo("Date Format = " + DateFormat);
                     OnPropertyChanged(nameof(DateFormat));
@@ -77,7 +70,7 @@ namespace MemToolApp
             get { return _TimeFormatIndex; }
             set
             {
-                if (SetValue(ref _TimeFormatIndex, ValidIndex(value, TimeFormatList)))
+                if (SetValue(ref _TimeFormatIndex, value))
                 {
                     Info.Log.LogInfo("Time Format = " + TimeFormat);
                     OnPropertyChanged(nameof(TimeFormat));
@@ -87,18 +80,9 @@ namespace MemToolApp
             }
         }
 
+        // The date comes before the time; the settings offer no other order.
         [JsonProperty]
-        public int DateTimeFormatIndex
-        {
-            get { return _DateTimeFormatIndex; }
-            set
-            {
-                if (SetValue(ref _DateTimeFormatIndex, ValidIndex(value, _DateTimeFormats)))
-                {
-                    OnPropertyChanged(nameof(DateTimeFormat));
-                }
-            }
-        }
+        public int DateTimeFormatIndex { get; set; }
 
         [JsonProperty]
         public int TimeStampFormatIndex
@@ -106,7 +90,7 @@ namespace MemToolApp
             get { return _TimeStampFormatIndex; }
             set
             {
-                if (SetValue(ref _TimeStampFormatIndex, ValidIndex(value, TimeStampUnitList)))
+                if (SetValue(ref _TimeStampFormatIndex, value))
                 {
                     Info.Log.LogInfo("Time Stamp Units = " + TimeStampUnits);
                     OnPropertyChanged("TimeStampFormat");
@@ -124,7 +108,7 @@ namespace MemToolApp
         public string TimeFormat { get { return TimeFormatList[TimeFormatIndex]; } }
 
         [JsonIgnore]
-        public string DateTimeFormat { get { return string.Format(_DateTimeFormats[DateTimeFormatIndex], DateFormat, TimeFormat); } }
+        public string DateTimeFormat { get { return DateFormat + " " + TimeFormat; } }
 
         [JsonIgnore]
         public string TimeAxisFormat { get { return string.Format(_TimeAxisFormats[TimeStampFormatIndex], DateFormat, TimeFormat); } }
@@ -167,11 +151,6 @@ namespace MemToolApp
                 default:
                     return timeStamp.ToString(@"d\.hh\:mm\:ss", provider);
             }
-        }
-
-        private static int ValidIndex(int index, string[] list)
-        {
-            return ((index >= 0) && (index < list.Length)) ? index : 0;
         }
 
         // The time stamp title holds a translated word.

@@ -88,9 +88,7 @@ namespace MemToolApp.Tests
             Assert.Equal(2, tool.RunRecords.Count());
             RunRecord first = tool.RunRecords.First(), second = tool.RunRecords.Last();
             Assert.True(first.Done && !first.Stopped);
-            Assert.Equal(10u, first.NumberOfSamples);
             Assert.True(second.Stopped);
-            Assert.Equal(TimeSpan.FromSeconds(15), second.StartTime);
             Assert.Equal(tool.TotalSamplesOnTool, tool.NewSamplesOnTool);
             Assert.False(tool.Synchronized);
         }

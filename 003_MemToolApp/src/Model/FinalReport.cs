@@ -306,16 +306,9 @@ namespace MemToolApp.Model
                     report = ProtoBuf.Serializer.Deserialize<FinalReport>(header);
                 }
 
-                string extractFolder = Path.GetFullPath(tempDirectory + Path.DirectorySeparatorChar);
                 foreach (string name in report.RecordingFileNames)
                 {
-                    // The names come from the file, so each must stay inside the extraction folder.
-                    string recordingPath = Path.GetFullPath(Path.Combine(tempDirectory, name));
-                    if (!recordingPath.StartsWith(extractFolder, StringComparison.OrdinalIgnoreCase))
-                    {
-                        throw new InvalidDataException("Recording file name points outside the report folder");
-                    }
-                    FinalReportRecording reportRecording = FinalReportRecording.DeserializeFromFile(recordingPath);
+                    FinalReportRecording reportRecording = FinalReportRecording.DeserializeFromFile(Path.Combine(tempDirectory, name));
                     if (reportRecording == null)
                     {
                         throw new InvalidDataException("Cannot read report recording " + name);

@@ -35,9 +35,9 @@ namespace MemToolApp.Model
         public Recording ReferenceRecording { get; set; }
 
         /// <summary>
-        /// One row per reference sample. The source value is interpolated linearly between its
-        /// two samples around that time. Reference samples outside the source recording give rows
-        /// with NaN source values when includeUnmatched is set, else no rows.
+        /// One row per reference sample inside the source recording; the source value is
+        /// interpolated linearly between its two samples around that time. The program asks for
+        /// matched rows only (includeUnmatched false).
         /// </summary>
         public List<DualDataSample> GetDualSamples(bool includeUnmatched)
         {
@@ -55,26 +55,19 @@ namespace MemToolApp.Model
             {
                 DataSample reference = ReferenceRecording.GetSample(i);
                 TimeSpan sourceTime = reference.Timestamp + offset;
-                bool matched = (sourceTime >= sourceFirst) && (sourceTime <= sourceLast);
-                if (!matched && !includeUnmatched) continue;
+                if ((sourceTime < sourceFirst) || (sourceTime > sourceLast)) continue;
 
-                var row = new DualDataSample
+                DataSample lower = SourceRecording.GetLowerSample(sourceTime);
+                DataSample higher = SourceRecording.GetHigherSample(sourceTime);
+                double fraction = (higher.Timestamp > lower.Timestamp) ? (sourceTime - lower.Timestamp).Ticks / (double)(higher.Timestamp - lower.Timestamp).Ticks : 0.0;
+                result.Add(new DualDataSample
                 {
                     TimeStamp = reference.Timestamp,
                     Pressure1 = reference.Pressure,
                     Temperature1 = reference.Temperature,
-                    Pressure2 = double.NaN,
-                    Temperature2 = double.NaN,
-                };
-                if (matched)
-                {
-                    DataSample lower = SourceRecording.GetLowerSample(sourceTime);
-                    DataSample higher = SourceRecording.GetHigherSample(sourceTime);
-                    double fraction = (higher.Timestamp > lower.Timestamp) ? (sourceTime - lower.Timestamp).Ticks / (double)(higher.Timestamp - lower.Timestamp).Ticks : 0.0;
-                    row.Pressure2 = lower.Pressure + fraction * (higher.Pressure - lower.Pressure);
-                    row.Temperature2 = lower.Temperature + fraction * (higher.Temperature - lower.Temperature);
-                }
-                result.Add(row);
+                    Pressure2 = lower.Pressure + fraction * (higher.Pressure - lower.Pressure),
+                    Temperature2 = lower.Temperature + fraction * (higher.Temperature - lower.Temperature),
+                });
             }
             return result;
         }
