@@ -308,7 +308,7 @@ namespace Lorvarix.MemoryToolLib
             programStep.PressureStartMode = ProgramStep.PressureStartModeType.None;
             programStep.PressureThreshold = 0.0;
             programStep.TemperatureThreshold = 0.0;
-            program.Steps.Add(programStep);
+            program.AddStep(programStep);
             program.Description = "Simple Program";
             program.Author = Environment.UserName;
             program.CreationDate = DateTime.Now;

@@ -25,6 +25,7 @@ namespace MemToolApp.Tests
         public void ProgramFileIsCreatedEditedSavedAndLoaded()
         {
             MemoryToolProgram program = MemoryToolProgram.CreateSimpleProgram();
+            Assert.Equal(1, program.Steps.Single().StepNumber);
             Assert.True(program.AddStep(new ProgramStep { ScanRate = MemoryTool.MSecScanRate, Duration = TimeSpan.FromMinutes(5) }));
             Assert.True(program.InsertStep(new ProgramStep { ScanRate = TimeSpan.FromSeconds(10), StartDelay = TimeSpan.FromHours(1) }, 1));
             program.Steps[0].Duration = TimeSpan.FromHours(2);

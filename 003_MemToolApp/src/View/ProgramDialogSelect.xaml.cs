@@ -303,12 +303,14 @@ namespace MemToolApp.View
         }
 
         /// <summary>
-        /// Shared by the calibration, firmware and battery tabs. Any change in their visibility,
-        /// shown or hidden, sends the selection back to New Program.
+        /// Shared by the calibration, firmware and battery tabs. Their own show or hide (the user
+        /// mode) sends the selection back to New Program. Leaving the page (not visible) or coming
+        /// back to it (not loaded yet) changes their visibility too, and keeps the selection.
         /// </summary>
         private void TabItem_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            ProgramSource.SelectedItem = NewProgram;
+            if (IsVisible && IsLoaded)
+                ProgramSource.SelectedItem = NewProgram;
         }
 
         private void BatterySN_Input(object sender, TextChangedEventArgs e)

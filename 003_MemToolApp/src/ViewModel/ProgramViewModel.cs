@@ -48,8 +48,8 @@ namespace MemToolApp.ViewModel
             SelectSourceFileCommand = new RelayCommand(SelectSourceFileMethod);
             BrowseSourceFileCommand = new RelayCommand(() => { SourceFilePath = ""; SelectSourceFileMethod(); });
             SaveProgramCommand = new RelayCommand(SaveProgramMethod, () => ActiveProgram != null);
-            InsertAfterSelectedStepCommand = new RelayCommand(() => InsertStep(ActiveProgramStep.StepNumber), CanInsertStep);
-            InsertBeforeSelectedStepCommand = new RelayCommand(() => InsertStep(ActiveProgramStep.StepNumber - 1), CanInsertStep);
+            InsertAfterSelectedStepCommand = new RelayCommand(() => InsertStep(ActiveProgramStep.StepNumber), () => CanInsertStep);
+            InsertBeforeSelectedStepCommand = new RelayCommand(() => InsertStep(ActiveProgramStep.StepNumber - 1), () => CanInsertStep);
             DeleteSelectedStepCommand = new RelayCommand(DeleteSelectedStepMethod, () => ActiveProgramStep != null && ActiveProgram.StepCount > 1);
             ProgramGaugeCommand = new RelayCommand(ProgramGaugeMethod,
                 () => !DisableProgramButtons && ActiveGauge.IsConnected && ActiveProgram != null && ActiveProgram.IsValid);
@@ -79,7 +79,7 @@ namespace MemToolApp.ViewModel
         public ProgramStep ActiveProgramStep
         {
             get { return _ActiveProgramStep; }
-            set { SetValue(ref _ActiveProgramStep, value); }
+            set { SetValue(ref _ActiveProgramStep, value); OnPropertyChanged(nameof(CanInsertStep)); }
         }
 
         private BatteryLifeViewModel _BatteryLife;
@@ -276,9 +276,13 @@ namespace MemToolApp.ViewModel
         public ICommand InsertAfterSelectedStepCommand { get; private set; }
         public ICommand InsertBeforeSelectedStepCommand { get; private set; }
 
-        private bool CanInsertStep()
+        /// <summary>
+        /// The rule of the insert commands and of the Insert button. Its change is raised with each
+        /// change of the selected step, which every insert and delete makes.
+        /// </summary>
+        public bool CanInsertStep
         {
-            return ActiveProgramStep != null && ActiveProgram.CanInsert;
+            get { return ActiveProgramStep != null && ActiveProgram.CanInsert; }
         }
 
         /// <summary>
@@ -394,8 +398,8 @@ namespace MemToolApp.ViewModel
 
         public void PopulateBatteryPNList()
         {
-            BatteryPNList.Clear();
-            foreach (string pn in new BatteryRepository().BatterySpecifications().Select(bs => bs.PartNumber).Distinct())
+            // Only part numbers not yet listed are added: emptying the list would drop the one picked.
+            foreach (string pn in new BatteryRepository().BatterySpecifications().Select(bs => bs.PartNumber).Distinct().Except(BatteryPNList))
             {
                 BatteryPNList.Add(pn);
             }
