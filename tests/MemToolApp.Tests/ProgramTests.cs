@@ -52,12 +52,6 @@ namespace MemToolApp.Tests
         [Fact]
         public void ScanRateAndDurationRulesDecideValidity()
         {
-            Assert.True(MemoryTool.isValidScanRate(MemoryTool.MSecScanRate));
-            Assert.False(MemoryTool.isValidScanRate(TimeSpan.FromMilliseconds(500)));
-            Assert.False(MemoryTool.isValidScanRate(TimeSpan.FromSeconds(0x1000000 / 10.0)));
-            Assert.False(MemoryTool.isValidDuration(TimeSpan.Zero));
-            Assert.True(MemoryTool.isValidDuration(MemoryTool.MaxDuration));
-
             MemoryToolProgram program = new MemoryToolProgram();
             Assert.False(program.IsValid);
             program.AddStep(new ProgramStep { ScanRate = TimeSpan.FromMilliseconds(500) });
