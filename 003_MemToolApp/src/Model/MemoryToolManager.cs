@@ -619,9 +619,11 @@ namespace MemToolApp.Model
             {
                 MemoryToolRecording r = _repository.TryGetRecording(tool.SerialNumber, tool.LatestRecordingHash);
 
-                // A saved recording that is open already is used again, not opened twice.
-                return (r == null) ? null : RecordingManager.Instance.OpenRecording(r)?.MTRecording ?? r;
+                return r;
             });
+
+            // A saved recording that is open already is used again, not opened twice.
+            recording = (recording == null) ? null : RecordingManager.Instance.OpenRecording(recording)?.MTRecording ?? recording;
 
             if (recording != null)
             {
