@@ -423,7 +423,7 @@ namespace Fenrivel.Logger
 		/// Create a zip file of all the log files
 		/// </summary>
 		/// <param name="outfile">output zip file name</param>
-		/// <returns>output file name</returns>
+		/// <returns>output file name, or null if the zip could not be created</returns>
 		public string ZipLogFile( string outfile )
 		{
 			// create a temp folder
@@ -453,7 +453,11 @@ namespace Fenrivel.Logger
 				if( File.Exists( outfile ) ) File.Delete( outfile );
 				ZipFile.CreateFromDirectory( temppath, outfile, CompressionLevel.Optimal, false );
 			}
-			catch { }
+			catch( Exception ex )
+			{
+				LogError( outfile + ": Unable to create log zip file: " + ex.Message );
+				outfile = null;
+			}
 			finally { Directory.Delete( temppath, true ); }
 
 			return outfile;
