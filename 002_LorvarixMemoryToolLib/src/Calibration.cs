@@ -703,6 +703,7 @@ namespace Lorvarix.MemoryToolLib
         /// <returns></returns>
         public static CalibrationFile CreateFromFirmwareEncoding(MemoryStream byteStream)
         {
+            long start = byteStream.Position;
             byte[] buf = new byte[Size_CalibrationFile];
             try
             {
@@ -753,8 +754,9 @@ namespace Lorvarix.MemoryToolLib
             Array.Copy(buf, Offset_EndOfFile, cf.EndOfFile, 0, Offset_Checksum - Offset_EndOfFile);
             cf.CheckSum = buf[Offset_Checksum];
             //Verify Correct Checksum for CalibrationFile
-            byteStream.Position = 0;
+            byteStream.Position = start;
             byteStream.Read(buf, 0, CalibrationFile.Size_CalibrationFile - 1);
+            byteStream.Position = start + CalibrationFile.Size_CalibrationFile;
             // Records with FileType 0xFFFF are rejected even if the checksum matches, since that
             // is the value of erased flash.
             if (CRC.Checksum(buf, 0, CalibrationFile.Size_CalibrationFile - 1) != cf.CheckSum || ((cf.FileType[0] == 0xff) && (cf.FileType[1] == 0xff)))
