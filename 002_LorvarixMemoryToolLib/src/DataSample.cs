@@ -15,9 +15,9 @@ namespace Lorvarix.MemoryToolLib
         public uint ProgramStepNumber { get; set; }
         [ProtoMember(3)]
         public uint RunRecordNumber { get; set; }
-        [ProtoMember(4)]
+        [ProtoMember(4, IsRequired = true)]
         public double Pressure { get; set; }
-        [ProtoMember(5)]
+        [ProtoMember(5, IsRequired = true)]
         public double Temperature { get; set; }
 
         /// <summary>

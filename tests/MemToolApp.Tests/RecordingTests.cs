@@ -73,6 +73,7 @@ namespace MemToolApp.Tests
         public async Task RecordingIsSavedAndLoaded()
         {
             MemoryToolRecording recording = await Download("3001");
+            recording.SampleSequence.First().Temperature = 0;   // a reading of exactly zero
             string path = Path.Combine(dir, recording.CreateFileName());
             recording.SerializeToFile(path);
 
