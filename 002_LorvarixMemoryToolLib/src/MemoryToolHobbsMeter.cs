@@ -187,10 +187,10 @@ namespace Lorvarix.MemoryToolLib
 
             // If the first 7 bytes are 0xff, the Hobbs meter hasn't been programmed.
             bool allFF = true;
-            // This check reads from index 0 and ignores offset.
+            // This check reads from offset.
             for(int i = 0; i < 7; i++)
             {
-                if(byteArray[i] != 0xff)
+                if(byteArray[offset + i] != 0xff)
                 {
                     allFF = false;
                     break;
