@@ -332,9 +332,9 @@ namespace Lorvarix.MemoryToolLib
 					}
 				}
 
-				// currentAddress advances 256 per block, even for a partial one. For example, 600
-				// bytes gives a range of address through address+767.
-				cmd = new ToolMessage(MessageType.CR, address, currentAddress - 1, true);
+				// The range covers only the bytes copied into the buffer. For example, 600
+				// bytes gives a range of address through address+599.
+				cmd = new ToolMessage(MessageType.CR, address, address + bufferWriteIndex - 1, true);
 				ToolMessage rsp2 = await ExecuteCommandInternal(cmd);
 				crc = rsp2.Param1;
 			}
