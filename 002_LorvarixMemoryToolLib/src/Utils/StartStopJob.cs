@@ -94,9 +94,9 @@ namespace Lorvarix.MemoryToolLib.Utils
                 }
             }
 
-            if ((threadToWait != null) && !(threadToWait.Join(5000)))
+            if ((threadToWait != null) && !(threadToWait.Join(_stopTimeLimit)))
             {
-                throw new Exception();
+                throw new TimeoutException("Job '" + _name + "' did not stop within " + _stopTimeLimit + ".");
             }
         }
 
