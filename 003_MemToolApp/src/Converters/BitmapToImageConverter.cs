@@ -26,6 +26,11 @@ namespace MemToolApp.Converters
 
         public override object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
+            if (value == null)
+            {
+                return null;
+            }
+
             // The stream stays open because the BitmapImage reads from it after EndInit without
             // OnLoad caching.
             MemoryStream memoryStream = new MemoryStream();
