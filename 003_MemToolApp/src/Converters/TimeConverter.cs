@@ -181,10 +181,15 @@ namespace MemToolApp.Converters
         {
             
             int result;
-            // Any integer is accepted here with no duration check, including zero and negatives.
-            if (int.TryParse(GetString(value), out result))
+            // The day count must fit a TimeSpan and pass the tool library's duration check.
+            if (int.TryParse(GetString(value), out result)
+                && result >= TimeSpan.MinValue.Days && result <= TimeSpan.MaxValue.Days)
             {
-                return TimeSpan.FromDays(result);
+                TimeSpan t = TimeSpan.FromDays(result);
+                if (MemoryTool.isValidDuration(t))
+                {
+                    return t;
+                }
             }
             return DependencyProperty.UnsetValue;
         }
