@@ -82,6 +82,7 @@ namespace MemToolApp.Model
         private Recording _Recording;
 
         private int _SamplesToSkip;
+        private int _PendingSamplesToSkip;
         private int _SamplesInRange;
         private int _FirstSampleInRange;
         private int _LastSampleInRange;
@@ -226,7 +227,12 @@ namespace MemToolApp.Model
                 int newValue = value;
 
                 // On protobuf load the recording is not yet attached, so a stored skip count is
-                // dropped here.
+                // held here until the recording is attached.
+                if (_Recording == null)
+                {
+                    _PendingSamplesToSkip = newValue;
+                }
+
                 if (_Recording != null && newValue >= 0 && newValue <= _Recording.TotalSamples)
                 {
                     if (SetValue(ref _SamplesToSkip, value))
@@ -451,6 +457,7 @@ namespace MemToolApp.Model
 
                     if (deserializedRecording._Recording != null)
                     {
+                        deserializedRecording.SamplesToSkip = deserializedRecording._PendingSamplesToSkip;
                         deserializedRecording.UpdateSamplesAndEventsInRange();
                     }
                     else
@@ -525,7 +532,7 @@ namespace MemToolApp.Model
                 }
 
                 // A last sample after the end offset means no sample lies inside the span.
-                if( !Default && lastSample.Timestamp > offsetFromEnd )
+                if( !Default && (lastSample == null || lastSample.Timestamp > offsetFromEnd) )
                 {
                     SamplesInRange = 0;
                     FirstSampleInRange = -1;
@@ -573,7 +580,7 @@ namespace MemToolApp.Model
                         Default = true;
                     }
 
-                    // Unlike samples, a missing last event is treated as an empty range.
+                    // As with samples, a missing last event is treated as an empty range.
                     if (!Default && (lastEvent == null || lastEvent.TimeStamp > offsetFromEnd))
                     {
                         EventsInRange = 0;
