@@ -17,7 +17,10 @@ namespace MemToolApp.Model
 		public GradientData  (MemoryToolEvent curEvent = null, MemoryToolEvent prevEvent = null, GradientData prevGradient = null)
 		{
 			Cfg = AppConfig.Instance;
-			Cfg.Screen.Formats.PropertyChanged += Format_PropertyChanged;
+			var formats = Cfg.Screen.Formats;
+			var listener = new WeakFormatListener(this);
+			formats.PropertyChanged += listener.Handle;
+			listener.Detach = () => formats.PropertyChanged -= listener.Handle;
 
 			if (curEvent == null || prevEvent == null ||
 				curEvent.Type != MemoryToolEvent.EventType.Depth ||
@@ -144,6 +147,30 @@ namespace MemToolApp.Model
 			if (txt == "TimeFormat")
 			{
 				setId();
+			}
+		}
+
+		private sealed class WeakFormatListener
+		{
+			private readonly WeakReference<GradientData> _owner;
+			public Action Detach;
+
+			public WeakFormatListener(GradientData owner)
+			{
+				_owner = new WeakReference<GradientData>(owner);
+			}
+
+			public void Handle(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+			{
+				GradientData owner;
+				if (_owner.TryGetTarget(out owner))
+				{
+					owner.Format_PropertyChanged(sender, e);
+				}
+				else if (Detach != null)
+				{
+					Detach();
+				}
 			}
 		}
 	}
