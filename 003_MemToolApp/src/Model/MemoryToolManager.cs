@@ -231,11 +231,11 @@ namespace MemToolApp.Model
                         cmd.Address = (ushort)resetVector;
                         success = await bslConnection.ExecuteCommand(cmd);
                     }
+                }
 
-                    if (bslConnection.IsOpen)
-                    {
-                        bslConnection.Disconnect();
-                    }
+                if (bslConnection.IsOpen)
+                {
+                    bslConnection.Disconnect();
                 }
             }
 
@@ -405,11 +405,11 @@ namespace MemToolApp.Model
                         cmd.Address = (ushort)resetVector;
                         success = await bslConnection.ExecuteCommand(cmd);
                     }
+                }
 
-                    if (bslConnection.IsOpen)
-                    {
-                        bslConnection.Disconnect();
-                    }
+                if (bslConnection.IsOpen)
+                {
+                    bslConnection.Disconnect();
                 }
             }
 
