@@ -58,6 +58,7 @@ namespace MemToolApp.Model
             // TotalSampleTime. It also clears the paths and dirty state that CopyFrom brought over
             // from the source.
             InitState();
+            UpdateGradientData();
             IsGauge = false;
             DestDataFilePath = "";
             SourceDataFilePath = "";
@@ -69,9 +70,9 @@ namespace MemToolApp.Model
         // Init this recording with mtRecording
         private void InitRecording(MemoryToolRecording mtRecording = null, RecordingType type = RecordingType.Unknown) 
         {          
-            // The handler is added once per construction and is never removed. Each Recording
-            // therefore stays subscribed to the AppConfig instance for as long as that instance
-            // lives.
+            // The handler is added once per construction. It is removed only for the temporary
+            // recording in Initialize; every other Recording stays subscribed to the AppConfig
+            // instance for as long as that instance lives.
             Cfg.PropertyChanged += Cfg_PropertyChanged;
             ForcePropertyChange = true;
             Reference = null;
@@ -187,9 +188,9 @@ namespace MemToolApp.Model
         public MemoryToolEvent EventMoved { get { return _MTRecording.EventMoved; } }
         // derived properties not in MemoryToolRecording
         public bool IsValid {
-            // The getter only tests _MTRecording. The setter stores _IsValid and raises the change
-            // notice, but the getter never reads _IsValid.
-            get { return _MTRecording != null; }
+            // The setter stores _IsValid and raises the change notice, and the getter returns
+            // _IsValid.
+            get { return _IsValid; }
             set { SetValue(ref _IsValid, value); }
         }
         public bool IsActive {
@@ -783,8 +784,10 @@ namespace MemToolApp.Model
             // The temporary empty Recording is copied shallowly, so Reference would point at it.
             // Reference is cleared afterwards so that this recording does not stay tied to a
             // throwaway object.
-            CopyFrom(new Recording(null, RecordingType.Unknown), false, false);
+            Recording blank = new Recording(null, RecordingType.Unknown);
+            CopyFrom(blank, false, false);
             Reference = null;
+            blank.Cfg.PropertyChanged -= blank.Cfg_PropertyChanged;
         }
 
         // Called when gauge is disconnected - converts recording from Gauge to History
