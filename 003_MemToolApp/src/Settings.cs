@@ -333,7 +333,7 @@ namespace MemToolApp
 
         public const double in_to_mm = 25.4;
         public const double in_to_cm = 2.54;
-        public const double in_to_ft = 0.83333333333;
+        public const double in_to_ft = 0.083333333333;
         public const double in_to_m = 0.0254;
         /// <summary>
         /// Feet constants are 12 times the inch ones. For example, ft_to_m = 12 × 0.0254 = 0.3048.
