@@ -67,6 +67,10 @@ namespace MemToolApp.View
             // be set here, before the window is shown.
             InitializeComponent();
 
+            this.FlowDirection = Infralution.Localization.Wpf.CultureManager.UICulture.TextInfo.IsRightToLeft
+                ? FlowDirection.RightToLeft
+                : FlowDirection.LeftToRight;
+
             this.Title = title;
             this.Message = message;
 
