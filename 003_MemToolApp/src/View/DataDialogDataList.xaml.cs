@@ -170,7 +170,7 @@ namespace MemToolApp.View
                 {
                     if (DG.SelectedIndex == -1)
                     {
-                        DG.SelectedIndex = 1;
+                        DG.SelectedIndex = 0;
                     }
                     DG.ScrollIntoView(DG.SelectedItem);
                     // Focus coming from outside the cells is passed on into the selected row.
@@ -179,7 +179,10 @@ namespace MemToolApp.View
                     if (!(e.OldFocus is DataGridCell))
                     {
                         DataGridRow Row = (DataGridRow)DG.ItemContainerGenerator.ContainerFromItem(DG.SelectedItem);
-                        Row.MoveFocus(new TraversalRequest(FocusNavigationDirection.Next));
+                        if (Row != null)
+                        {
+                            Row.MoveFocus(new TraversalRequest(FocusNavigationDirection.Next));
+                        }
                     }
                     else if (e.NewFocus is DataGrid)
                     {
