@@ -54,6 +54,9 @@ namespace MemToolApp.View
             // Range mode is the starting choice. The setter also fills in the start time and
             // description for that mode.
             SaveDataModeRange = true;
+            SetVisibleRangeStr();
+            SetNewStartTime();
+            SetDescription();
 
             Loaded += DataDialogSave_Loaded;
         }
@@ -427,7 +430,15 @@ namespace MemToolApp.View
                 CustomMessageBoxResult answer = messageBox.Show(Window.GetWindow(this));
                 if (answer == CustomMessageBoxResult.Yes)
                 {
-                    File.Delete(SaveFilePath);
+                    try
+                    {
+                        File.Delete(SaveFilePath);
+                    }
+                    catch (IOException)
+                    {
+                        SetStatusError(Resx.Main.DataDialog_Save_SaveError);
+                        checkOk = false;
+                    }
                 }
                 else
                 {
