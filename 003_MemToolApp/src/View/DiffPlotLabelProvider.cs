@@ -41,10 +41,6 @@ namespace MemToolApp.View
             if ((t0.Ticks + t1.Ticks) > 0)
             {
                 t0 += t1;
-                if(t1.Ticks < 0)
-                {
-                    t0 += t1;
-                }
             }
 
             string format = Cfg.Screen.Formats.TimeAxisFormat;
