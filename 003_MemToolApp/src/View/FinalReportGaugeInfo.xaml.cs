@@ -117,14 +117,14 @@ namespace MemToolApp.View
         private void RecordingStartEnd_ValueChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
         {
             Xceed.Wpf.Toolkit.DateTimePicker dtpicker = sender as Xceed.Wpf.Toolkit.DateTimePicker;
-            if (dtpicker == ReportStart)
+            if (dtpicker == ReportStart && ReportStart.Value.HasValue)
             {
                 // Each picker bounds the other, keeping the report start no later than the report
                 // end.
                 GaugeRecording.ReportStartTime = ReportStart.Value.Value;
                 ReportEnd.Minimum = ReportStart.Value;
             }
-            else if (dtpicker == ReportEnd)
+            else if (dtpicker == ReportEnd && ReportEnd.Value.HasValue)
             {
                 GaugeRecording.ReportEndTime = ReportEnd.Value.Value;
                 ReportStart.Maximum = ReportEnd.Value;
@@ -207,9 +207,11 @@ namespace MemToolApp.View
                                 // The image is copied into a stream in its own format before the
                                 // ReportGraph is built. Any load or save failure is reported as an
                                 // invalid file.
-                                System.Drawing.Image img = System.Drawing.Image.FromFile(file);
                                 MemoryStream stream = new MemoryStream();
-                                img.Save(stream, img.RawFormat);
+                                using (System.Drawing.Image img = System.Drawing.Image.FromFile(file))
+                                {
+                                    img.Save(stream, img.RawFormat);
+                                }
 
                                 ReportGraph reportgraph = new ReportGraph(GaugeRecording.Recording.SerialNumber, stream);
 
@@ -242,11 +244,11 @@ namespace MemToolApp.View
             // either edge of ImageScroll.
             if (Math.Abs(dragPoint.X - ImageScroll.ActualWidth) <= 50)
             {
-                ImageScroll.ScrollToHorizontalOffset(dragPoint.X + 5);
+                ImageScroll.ScrollToHorizontalOffset(ImageScroll.HorizontalOffset + 5);
             }
             if (dragPoint.X <= 50)
             {
-                ImageScroll.ScrollToHorizontalOffset(dragPoint.X - 5);
+                ImageScroll.ScrollToHorizontalOffset(ImageScroll.HorizontalOffset - 5);
             }
         }
 
