@@ -221,6 +221,9 @@ namespace MemToolApp.View
 			// Figure numbers run across the whole report; resetting here keeps a second call from
 			// continuing the numbering.
 			currentFigure = 1;
+			imageCells.Clear();
+			diffImageCells.Clear();
+			gradImageCells.Clear();
 
 			// If a quick report, make sure to restrict the sample pages as needed
 			if (isQuickReport)
@@ -1430,7 +1433,7 @@ namespace MemToolApp.View
 							// A NaN depth means there is none, so the depth is left out.
 							if (!Double.IsNaN(Events[nextEvent].Depth))
 							{
-								value += Cfg.Screen.Depth.ToString(Events[nextEvent].Depth, "#0") + " " + Cfg.Report.Depth.UnitsStr + " - ";
+								value += Cfg.Report.Depth.ToString(Events[nextEvent].Depth, "#0") + " " + Cfg.Report.Depth.UnitsStr + " - ";
 
 							}
 							value += Events[nextEvent].Description;
@@ -2049,8 +2052,7 @@ namespace MemToolApp.View
 		}
 
 		/// <summary>
-		/// Estimates the pages of the gradient table. Indexing the last item assumes a list with at
-		/// least one entry.
+		/// Estimates the pages of the gradient table. An empty list counts as no gradient rows.
 		/// </summary>
 		int EstimateNumberOfGradientPages()
 		{
@@ -2166,7 +2168,7 @@ namespace MemToolApp.View
 				double lineHeight = vb.ActualHeight;
 
 				// go through all events
-				int theEventCount = (2 * gradData.Count + 1) + (2 * (gradData[gradData.Count - 1].Sequence - 1));
+				int theEventCount = gradData.Count == 0 ? 0 : (2 * gradData.Count + 1) + (2 * (gradData[gradData.Count - 1].Sequence - 1));
 				for (int i = 0; i < theEventCount; i++)
 				{
 					if (currentHeight - lineHeight < 0.0)
