@@ -116,15 +116,17 @@ namespace MemToolApp.View
                                 // Any exception from loading or re-encoding means the file is not
                                 // a usable image. The catch reports it instead of letting it
                                 // propagate.
-                                System.Drawing.Image img = System.Drawing.Image.FromFile(filename);
-                                MemoryStream m = new MemoryStream();
-                                // Re-encodes into memory in the file's own format, so ReportGraph
-                                // holds the image bytes rather than a path.
-                                img.Save(m, img.RawFormat);
+                                using (System.Drawing.Image img = System.Drawing.Image.FromFile(filename))
+                                {
+                                    MemoryStream m = new MemoryStream();
+                                    // Re-encodes into memory in the file's own format, so ReportGraph
+                                    // holds the image bytes rather than a path.
+                                    img.Save(m, img.RawFormat);
 
-                                // Every new graph starts with the current DefaultTitle.
-                                ReportGraph rg = new ReportGraph(DefaultTitle, m);
-                                GraphFiles.Add(rg);
+                                    // Every new graph starts with the current DefaultTitle.
+                                    ReportGraph rg = new ReportGraph(DefaultTitle, m);
+                                    GraphFiles.Add(rg);
+                                }
                             }
                             catch
                             {
@@ -152,12 +154,12 @@ namespace MemToolApp.View
             // This is the right-edge band: the pointer is within 50 px of the viewer's right side.
             if (Math.Abs(p.X - ImageScroll.ActualWidth) <= 50)
             {
-                ImageScroll.ScrollToHorizontalOffset(p.X + 5);
+                ImageScroll.ScrollToHorizontalOffset(ImageScroll.HorizontalOffset + 5);
             }
             // This is the left-edge band: the pointer is within 50 px of the viewer's left side.
             if (p.X <= 50)
             {
-                ImageScroll.ScrollToHorizontalOffset(p.X - 5);
+                ImageScroll.ScrollToHorizontalOffset(ImageScroll.HorizontalOffset - 5);
             }
         }
 
