@@ -39,10 +39,6 @@ namespace MemToolApp.View
             TimeSpan ts = (TimeSpan)dataValue;
 
             DateTime dt = ActiveRecording.RecordingStartTime.Add(ts);
-            // A negative offset is added a second time, so -10 s is labelled 20 s before the
-            // start.
-            if (ts.TotalSeconds < 0)
-                dt = dt.Add(ts);
             string label = dt.ToString(Cfg.Screen.Formats.TimeAxisFormat);
             return label;
         }
