@@ -357,6 +357,8 @@ namespace MemToolApp.View
         private async void ProgramBatteryAsync_Click(object sender, RoutedEventArgs e)
         {
             ProgramViewModel viewModel = (ProgramViewModel)DataContext;
+            if (I2CBridge == null)
+                return;
             string title = Resx.Main.ProgramBattery_Confirm_Title;
             System.Text.StringBuilder sb = new System.Text.StringBuilder();
             sb.AppendLine(Resx.Main.ProgramBattery_Confirm_Program);
@@ -376,6 +378,8 @@ namespace MemToolApp.View
         {
             ProgramViewModel viewModel = (ProgramViewModel)DataContext;
 
+            if (I2CBridge == null)
+                return;
             string caption = Resx.Main.ReadBackBattery_Confirm_Title;
             System.Text.StringBuilder msg = new System.Text.StringBuilder();
             
@@ -415,6 +419,8 @@ namespace MemToolApp.View
 
         private async void CheckLEDAsync_Click(object sender, RoutedEventArgs e)
         {
+            if (I2CBridge == null)
+                return;
             // Three on/off cycles of 0.3 s each, about 1.8 s in total. The awaits keep the UI
             // responsive.
             for (int i = 0; i < 3; i++)
