@@ -61,9 +61,9 @@ namespace MemToolApp.View
             double new_valueDouble = double.NaN;
             IComparable new_valueX = null;
             int new_DataSeriesIndex = 0;
-            // A null NewValue, for example when the binding is cleared, throws here because the
-            // loop reads it directly.
-            foreach (var seriesInfo in value)
+            // A null NewValue, for example when the binding is cleared, is read as an empty
+            // collection, so the display reads as empty.
+            foreach (var seriesInfo in value ?? new ObservableCollection<SeriesInfo>())
             {
                 if (seriesInfo.SeriesName == rvc.SeriesName)
                 {
