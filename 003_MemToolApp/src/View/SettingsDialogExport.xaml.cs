@@ -38,10 +38,15 @@ namespace MemToolApp.View
             this.ColumnSeparatorCB.ItemsSource = Enum.GetValues(typeof(ExportDelimiter));
             this.FileTypeCB.ItemsSource = Enum.GetValues(typeof(ExportFileType));
 
-            // Set before the handlers below are attached. It copies the screen units and formats
-            // into the export settings at construction, so every time this page is created, any
-            // export units chosen earlier are replaced.
-            this.TrackScreenSettings = true;
+            // Set before the handlers below are attached. The backing field is set directly so
+            // the export units and formats chosen earlier are kept when this page is created;
+            // tracking starts on only when they already match the screen settings.
+            this._TrackScreenSettings = Cfg.Export.Pressure.Units == Cfg.Screen.Pressure.Units
+                && Cfg.Export.Temperature.Units == Cfg.Screen.Temperature.Units
+                && Cfg.Export.Depth.Units == Cfg.Screen.Depth.Units
+                && Cfg.Export.Formats.DateFormatIndex == Cfg.Screen.Formats.DateFormatIndex
+                && Cfg.Export.Formats.TimeFormatIndex == Cfg.Screen.Formats.TimeFormatIndex
+                && Cfg.Export.Formats.TimeStampFormatIndex == Cfg.Screen.Formats.TimeStampFormatIndex;
 
             // A null property name refreshes every binding, including the computed example
             // strings.
