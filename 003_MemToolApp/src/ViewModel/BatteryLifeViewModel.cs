@@ -281,6 +281,8 @@ namespace MemToolApp.ViewModel
                 this.BatteryType = this.BatteryTypeList.First();
             }
 
+            SelectBatteryType(this.BatteryType);
+
             // Runs once more so the outputs exist even when none of the settings above raised a
             // change.
             CalculateOutputs();
