@@ -248,9 +248,11 @@ namespace MemToolApp.ViewModel
                     // recording added just above on a fresh report.
                     string filePath = Info.GetTempFilePath(".png");
                     DataModel.SaveImageFile(filePath);
-                    System.Drawing.Image img = System.Drawing.Image.FromFile(filePath);
                     MemoryStream strm = new MemoryStream();
-                    img.Save(strm, img.RawFormat);
+                    using (System.Drawing.Image img = System.Drawing.Image.FromFile(filePath))
+                    {
+                        img.Save(strm, img.RawFormat);
+                    }
                     FinalReportRecording recW = tmpReport.Recordings[0];
                     ReportGraph gridGraph = new ReportGraph(recW.Recording.SerialNumber, strm);
                     recW.GraphFiles.Add(gridGraph);
@@ -433,7 +435,8 @@ namespace MemToolApp.ViewModel
 
         /// <summary>
         /// Returns true when the caller may continue: there were no unsaved changes, the user chose
-        /// No (discard), or the user chose Yes (save). Cancel or closing the box returns false.
+        /// No (discard), or the user chose Yes and the save left no unsaved changes. Cancel or
+        /// closing the box returns false.
         /// </summary>
         private bool CheckFinalReportForUnsavedChanges()
         {
@@ -452,8 +455,8 @@ namespace MemToolApp.ViewModel
                 {
                     Info.Log.LogInfo("CheckFinalReportForUnsavedChanges(): Saving final report changes before continuing");
                     // A report with a source file is updated in place, while a new report needs a
-                    // target file. The save result is not checked, so the caller continues even if
-                    // the save failed or its file dialog was cancelled.
+                    // target file. The caller continues only if the report has no unsaved changes
+                    // left afterwards.
                     if (FinalReportManager.FinalReport.SourceFilePath != "")
                     {
                         SaveFinalReportMethod();
@@ -462,6 +465,7 @@ namespace MemToolApp.ViewModel
                     {
                         SaveFinalReportCopyMethod();
                     }
+                    okToContinue = !FinalReportManager.FinalReport.IsDirty;
                 }
                 else
                 {
