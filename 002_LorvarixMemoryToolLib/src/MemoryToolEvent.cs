@@ -151,7 +151,7 @@ namespace Lorvarix.MemoryToolLib
 
         private double _Depth;
         [JsonProperty()]
-        [ProtoMember(7)]
+        [ProtoMember(7, IsRequired = true)]
         public double Depth
         {
             get { return _Depth; }

@@ -73,7 +73,8 @@ namespace MemToolApp.Tests
         public async Task RecordingIsSavedAndLoaded()
         {
             MemoryToolRecording recording = await Download("3001");
-            recording.SampleSequence.First().Temperature = 0;   // a reading of exactly zero
+            recording.SampleSequence.First().Temperature = 0;   // readings of exactly zero
+            recording.Events.First().Depth = 0;
             string path = Path.Combine(dir, recording.CreateFileName());
             recording.SerializeToFile(path);
 
@@ -85,7 +86,7 @@ namespace MemToolApp.Tests
             Assert.Equal(recording.Hash, loaded.Hash);
             Assert.Equal(recording.SampleSequence.Select(s => (s.Timestamp, s.Pressure, s.Temperature)), loaded.SampleSequence.Select(s => (s.Timestamp, s.Pressure, s.Temperature)));
             Assert.Equal(recording.RawSamples.Select(s => s.PCounts), loaded.RawSamples.Select(s => s.PCounts));
-            Assert.Equal(recording.Events.Select(e => (e.EventNumber, e.Type, e.TimeStamp)), loaded.Events.Select(e => (e.EventNumber, e.Type, e.TimeStamp)));
+            Assert.Equal(recording.Events.Select(e => (e.EventNumber, e.Type, e.TimeStamp, e.Depth)), loaded.Events.Select(e => (e.EventNumber, e.Type, e.TimeStamp, e.Depth)));
             Assert.Equal(recording.RunRecords.Count(), loaded.RunRecords.Count());
             Assert.True(loaded.Calibration.IsValid);
             Assert.Throws<InvalidOperationException>(() => recording.SerializeToFile(path));
