@@ -359,27 +359,27 @@ namespace Lorvarix.MemoryToolLib
             // Values are set through the properties so that IsDurationValid is recomputed from the
             // decoded duration.
             ProgramStep newStep = new ProgramStep();
-            UInt32 scanRateInt;
+            UInt32 fieldValue;
 
             // Grab the scan rate and start delay (not sure if we care)
-            scanRateInt = ToolEncoding.DecodeUInt24(byteArray, offset + (int)PROG_STEP_OFFSET_SCAN_RATE, false);
+            fieldValue = ToolEncoding.DecodeUInt24(byteArray, offset + PROG_STEP_OFFSET_SCAN_RATE, false);
             // Tenths of a second are converted back to milliseconds; 25 gives 2500 ms.
-            newStep.ScanRate = TimeSpan.FromMilliseconds((double)(scanRateInt*100));
+            newStep.ScanRate = TimeSpan.FromMilliseconds((double)(fieldValue*100));
 
-            scanRateInt = ToolEncoding.DecodeUInt24(byteArray, offset + (int)PROG_STEP_OFFSET_START_DELAY, false);
-            newStep.StartDelay = TimeSpan.FromSeconds((double)scanRateInt);
+            fieldValue = ToolEncoding.DecodeUInt24(byteArray, offset + PROG_STEP_OFFSET_START_DELAY, false);
+            newStep.StartDelay = TimeSpan.FromSeconds((double)fieldValue);
 
-            scanRateInt = ToolEncoding.DecodeUInt32(byteArray, offset + (int)PROG_STEP_OFFSET_DURATION, false);
-            newStep.Duration = TimeSpan.FromSeconds((double)scanRateInt);
+            fieldValue = ToolEncoding.DecodeUInt32(byteArray, offset + PROG_STEP_OFFSET_DURATION, false);
+            newStep.Duration = TimeSpan.FromSeconds((double)fieldValue);
 
-            newStep.PressureThreshold = (Double)ToolEncoding.DecodeInt24(byteArray, offset + (int)PROG_STEP_OFFSET_P_THRESHOLD, false);
+            newStep.PressureThreshold = ToolEncoding.DecodeInt24(byteArray, offset + PROG_STEP_OFFSET_P_THRESHOLD, false);
             
-            newStep.TemperatureThreshold = (Double)ToolEncoding.DecodeInt24(byteArray, offset + (int)PROG_STEP_OFFSET_T_THRESHOLD, false);
+            newStep.TemperatureThreshold = ToolEncoding.DecodeInt24(byteArray, offset + PROG_STEP_OFFSET_T_THRESHOLD, false);
 
             // Unrecognised mode bytes fall back to None. PressureStop is read only for mode 2,
             // matching how SerializeToMT writes it.
-            scanRateInt = byteArray[offset + (int)PROG_STEP_OFFSET_MODE];
-            switch (scanRateInt)
+            fieldValue = byteArray[offset + PROG_STEP_OFFSET_MODE];
+            switch (fieldValue)
             {
                 case 0:
                     {
@@ -394,7 +394,7 @@ namespace Lorvarix.MemoryToolLib
                 case 2:
                     {
                         newStep.PressureStartMode = PressureStartModeType.Threshold;
-                        newStep.PressureStop = (Double)ToolEncoding.DecodeInt24(byteArray, offset + (int)PROG_STEP_OFFSET_P_STOP, false);
+                        newStep.PressureStop = ToolEncoding.DecodeInt24(byteArray, offset + PROG_STEP_OFFSET_P_STOP, false);
                         break;
                     }
                 default:
@@ -404,9 +404,9 @@ namespace Lorvarix.MemoryToolLib
                     }
             }
             
-            scanRateInt = byteArray[offset + (int)PROG_STEP_OFFSET_PT_RATIO];
+            fieldValue = byteArray[offset + PROG_STEP_OFFSET_PT_RATIO];
             // Unrecognised ratio bytes fall back to Both.
-            switch (scanRateInt)
+            switch (fieldValue)
             {
                 case 0x00:
                     {

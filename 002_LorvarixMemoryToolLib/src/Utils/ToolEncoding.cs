@@ -307,10 +307,10 @@ namespace Lorvarix.MemoryToolLib.Utils
 
                 for (int count = 0, i = currentIndex; count < nBytes; ++count, i += stepIndex)
                 {
-                    int bcdVal = (int)bytes[i] / 16;
+                    int bcdVal = bytes[i] / 16;
                     val *= 10;
                     val += bcdVal;
-                    bcdVal = (int)bytes[i] % 16;
+                    bcdVal = bytes[i] % 16;
                     val *= 10;
                     val += bcdVal;
                 }

@@ -228,7 +228,7 @@ namespace MemToolApp.Model
                         // may be below the highest modified offset.
                         FWUpdatePercentComplete = 100.0;
                         cmd = new BSLCommand(BSLCommand.CMD_Code.LoadProgramCounter);
-                        cmd.Address = (ushort)resetVector;
+                        cmd.Address = resetVector;
                         success = await bslConnection.ExecuteCommand(cmd);
                     }
                 }
@@ -273,10 +273,10 @@ namespace MemToolApp.Model
             // The current firmware's vector table, addresses 65504 to 65535, is 32 cells in
             // ascending order. It fills the 32-byte password byte for byte. If the hex file lacks
             // some of those cells, the trailing password bytes stay zero.
-            IOrderedEnumerable<MemoryCell> currentBLFwool = from c in new HexFileReader(currentFwHexContent, 122880).Parse().Cells where ((c.Address >= 65504) && (c.Address <= 65535)) orderby c.Address select c;
+            IOrderedEnumerable<MemoryCell> currentVectorTableCells = from c in new HexFileReader(currentFwHexContent, 122880).Parse().Cells where ((c.Address >= 65504) && (c.Address <= 65535)) orderby c.Address select c;
             byte[] password = new byte[32];
             int idx = 0;
-            foreach (var c in currentBLFwool)
+            foreach (var c in currentVectorTableCells)
             {
                 password[idx++] = c.Value;
             }
@@ -402,7 +402,7 @@ namespace MemToolApp.Model
                     {
                         FWUpdatePercentComplete = 100.0;
                         cmd = new BSLCommand(BSLCommand.CMD_Code.LoadProgramCounter);
-                        cmd.Address = (ushort)resetVector;
+                        cmd.Address = resetVector;
                         success = await bslConnection.ExecuteCommand(cmd);
                     }
                 }

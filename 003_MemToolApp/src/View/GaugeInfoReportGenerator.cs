@@ -533,19 +533,19 @@ namespace MemToolApp.View
             AddTwoCellRow(Resx.Main.GaugeInfoReport_RecordedData_Number_of_Data_Samples,
                             ActiveRecording.TotalSamples.ToString(), eventsTable);
 
-            string temp3;
+            string rangeText;
             // The minimum and maximum are converted without units, and the unit string is added
             // once after the range. Two values give a result of the form "min  -  max unit".
-            temp3 = (string)pressure0Convert.Convert(ActiveRecording.MinRecordedPressure, null, null, currentCulture);
-            temp3 += "  -  ";
-            temp3 += (string)pressure0Convert.Convert(ActiveRecording.MaxRecordedPressure, null, null, currentCulture);
-            temp3 += " " + AppCfg.Report.Pressure.UnitsStr;
-            AddTwoCellRow(Resx.Main.GaugeInfoReport_RecordedData_Recording_Pressure_Range, temp3, eventsTable);
-            temp3 = (string)tempUnitlessConvert.Convert(ActiveRecording.MinRecordedTemperature, null, null, currentCulture);
-            temp3 += "  -  ";
-            temp3 += (string)tempUnitlessConvert.Convert(ActiveRecording.MaxRecordedTemperature, null, null, currentCulture);
-            temp3 += " " + AppCfg.Report.Temperature.UnitsStr;
-            AddTwoCellRow(Resx.Main.GaugeInfoReport_RecordedData_Recording_Temperature_Range, temp3, eventsTable);
+            rangeText = (string)pressure0Convert.Convert(ActiveRecording.MinRecordedPressure, null, null, currentCulture);
+            rangeText += "  -  ";
+            rangeText += (string)pressure0Convert.Convert(ActiveRecording.MaxRecordedPressure, null, null, currentCulture);
+            rangeText += " " + AppCfg.Report.Pressure.UnitsStr;
+            AddTwoCellRow(Resx.Main.GaugeInfoReport_RecordedData_Recording_Pressure_Range, rangeText, eventsTable);
+            rangeText = (string)tempUnitlessConvert.Convert(ActiveRecording.MinRecordedTemperature, null, null, currentCulture);
+            rangeText += "  -  ";
+            rangeText += (string)tempUnitlessConvert.Convert(ActiveRecording.MaxRecordedTemperature, null, null, currentCulture);
+            rangeText += " " + AppCfg.Report.Temperature.UnitsStr;
+            AddTwoCellRow(Resx.Main.GaugeInfoReport_RecordedData_Recording_Temperature_Range, rangeText, eventsTable);
             AddTwoCellRow(Resx.Main.GaugeInfoReport_RecordedData_Number_Of_Power_Interruptions,
                             ActiveRecording.PowerInterrupts.ToString(), eventsTable);
             // The "0.#" format shows at most one decimal and drops a trailing zero. 42.5 gives
