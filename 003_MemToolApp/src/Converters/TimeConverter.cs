@@ -490,15 +490,15 @@ namespace MemToolApp.Converters
                     }
                     // Days only when allowed, e.g. 172800 s is "Days" if allowed and otherwise
                     // "Hours".
-                    if (allowDays && ((duration % 86400) == 0))
+                    if (allowDays && ((duration % TimeSpanConst.SECONDS_IN_DAY) == 0))
                     {
                         result = Resx.Main.TimeEntryControl_Days;
                     }
-                    else if ((duration % 3600) == 0)
+                    else if ((duration % TimeSpanConst.SECONDS_IN_HOUR) == 0)
                     {
                         result = Resx.Main.TimeEntryControl_Hours;
                     }
-                    else if ((duration % 60) == 0)
+                    else if ((duration % TimeSpanConst.SECONDS_IN_MINUTE) == 0)
                     {
                         result = Resx.Main.TimeEntryControl_Minutes;
                     }
@@ -553,18 +553,18 @@ namespace MemToolApp.Converters
                     {
                         duration = (int)span.TotalSeconds;
                     }
-                    if (allowDays && ((duration % 86400) == 0))
+                    if (allowDays && ((duration % TimeSpanConst.SECONDS_IN_DAY) == 0))
                     {
                         // E.g. 7200 s gives 2 with unit Hours; 172800 s with days allowed gives 2.
-                        result = (duration / 86400);
+                        result = (duration / TimeSpanConst.SECONDS_IN_DAY);
                     }
-                    else if ((duration % 3600) == 0)
+                    else if ((duration % TimeSpanConst.SECONDS_IN_HOUR) == 0)
                     {
-                        result = (duration / 3600);
+                        result = (duration / TimeSpanConst.SECONDS_IN_HOUR);
                     }
-                    else if ((duration % 60) == 0)
+                    else if ((duration % TimeSpanConst.SECONDS_IN_MINUTE) == 0)
                     {
-                        result = (duration / 60);
+                        result = (duration / TimeSpanConst.SECONDS_IN_MINUTE);
                     }
                     else
                     {

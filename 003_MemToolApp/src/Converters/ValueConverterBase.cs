@@ -140,7 +140,7 @@ namespace MemToolApp.Converters
                     double secs;
                     success = double.TryParse(values[0], out secs);
                     if (success)
-                        msec = (long)Math.Round(secs * 1000);
+                        msec = (long)Math.Round(secs * ScaledTime.MilliSecondsPerSecond);
                     break;
 
                 // Two fields are minutes and seconds, e.g. "2:30" gives 150000 ms.
@@ -155,8 +155,8 @@ namespace MemToolApp.Converters
                         {
                             // mins * 60000 is int arithmetic before widening, so very large minute
                             // counts overflow.
-                            msec += mins * 60000;
-                            msec += secs2 * 1000;
+                            msec += mins * ScaledTime.MilliSecondsPerMinute;
+                            msec += secs2 * ScaledTime.MilliSecondsPerSecond;
                         }
                     }
                     break;
@@ -175,12 +175,12 @@ namespace MemToolApp.Converters
                         {
                             case 1:
                                 // This should be Hours
-                                msec += values3[0] * 3600000L;
+                                msec += values3[0] * ScaledTime.MilliSecondsPerHour;
                                 break;
                             case 2:
                                 // This should be 'Days:Hours'
-                                msec += values3[0] * 86400000L;
-                                msec += values3[1] * 3600000L;
+                                msec += values3[0] * ScaledTime.MilliSecondsPerDay;
+                                msec += values3[1] * ScaledTime.MilliSecondsPerHour;
                                 break;
                             default:
                                 success = false;
@@ -192,11 +192,11 @@ namespace MemToolApp.Converters
                         success = int.TryParse(values[1], out mins);
                         if (success)
                         {
-                            msec += mins * 60000;
+                            msec += mins * ScaledTime.MilliSecondsPerMinute;
                             success = int.TryParse(values[2], out secs2);
                             if (success)
                             {
-                                msec += secs2 * 1000;
+                                msec += secs2 * ScaledTime.MilliSecondsPerSecond;
                             }
                         }
                     }
