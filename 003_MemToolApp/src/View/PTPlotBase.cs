@@ -659,6 +659,8 @@ namespace MemToolApp.View
                 width *= scale;
             }
 
+            // The page's height becomes the image's width: the plot is saved landscape, as the
+            // report's half-page graph slots are.
             BrowseImageFile((int)height, (int)width);
         }
 

@@ -1076,8 +1076,8 @@ namespace MemToolApp.View
                 case "PlotActiveIndex":
                     if (SampleIndexLUT != null && PlotActiveIndex >= 0)
                     {
-                        // The rollover index is shifted by one before the lookup, so the last plot
-                        // index would read one past the end of the table.
+                        // RolloverValueControl stores the point's DataSeriesIndex less one, so adding
+                        // one back gives the plot index of the hovered point.
                         int index = PlotActiveIndex + 1; // The PlotActiveIndex comes from the ROlloverModifier, which starts at 0, when it should be 1
                         int n = SampleIndexLUT[index];
 
