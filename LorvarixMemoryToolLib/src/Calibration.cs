@@ -768,16 +768,9 @@ namespace Lorvarix.MemoryToolLib
 
         public static CalibrationFile FromBytes(byte[] bytes)
         {
-            //Convert array to calibration file
-            CalibrationFile obj = new CalibrationFile();
-            // Marshal copies raw bytes into the object by its native layout, not the firmware
-            // layout used by CreateFromFirmwareEncoding.
-            int size = System.Runtime.InteropServices.Marshal.SizeOf(obj);
-            IntPtr ptr = System.Runtime.InteropServices.Marshal.AllocHGlobal(size);
-            System.Runtime.InteropServices.Marshal.Copy(bytes, 0, ptr, size);
-            obj = (CalibrationFile)System.Runtime.InteropServices.Marshal.PtrToStructure(ptr, obj.GetType());
-            System.Runtime.InteropServices.Marshal.FreeHGlobal(ptr);
-            return obj;
+            //Convert array to calibration file: the class holds arrays and has no fixed native
+            //layout, so the bytes are read as the firmware encoding (null on a bad checksum).
+            return CreateFromFirmwareEncoding(new MemoryStream(bytes));
         }
 
         /// <summary>

@@ -1599,7 +1599,7 @@ namespace Lorvarix.MemoryToolLib
                                     {
                                         maxp = sample.Pressure;
                                     }
-                                    else if (sample.Pressure < minp)
+                                    if (sample.Pressure < minp)
                                     {
                                         minp = sample.Pressure;
                                     }
@@ -1607,7 +1607,7 @@ namespace Lorvarix.MemoryToolLib
                                     {
                                         maxt = sample.Temperature;
                                     }
-                                    else if (sample.Temperature < mint)
+                                    if (sample.Temperature < mint)
                                     {
                                         mint = sample.Temperature;
                                     }

@@ -60,7 +60,7 @@ namespace MemToolApp.Tests
             MemoryTool tool = await ToolSession.Connect(ToolSession.NewGauge("1002"));
             MemoryStream image = new MemoryStream();
             CalibrationFile.SerializeToMT(tool.Calibration.File, image);
-            CalibrationFile file = CalibrationFile.CreateFromFirmwareEncoding(new MemoryStream(image.ToArray()));
+            CalibrationFile file = CalibrationFile.FromBytes(image.ToArray());
             file.CalibrationNumber = new byte[] { 0x00, 0x12, 0x34 };
             file.CalibrationData[0].Zero -= 1;             // reads 1 psi lower
 
