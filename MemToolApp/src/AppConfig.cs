@@ -1028,7 +1028,7 @@ namespace MemToolApp
             var serializer = new JsonSerializer();
             try
             {
-                using (FileStream fileStream = new FileStream(filepath, FileMode.Open))
+                using (FileStream fileStream = new FileStream(filepath, FileMode.Open, FileAccess.Read))
                 using (StreamReader streamReader = new StreamReader(fileStream))
                 using (JsonReader reader = new JsonTextReader(streamReader))
                 {

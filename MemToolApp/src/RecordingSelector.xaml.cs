@@ -132,6 +132,7 @@ namespace MemToolApp
                 case "TransferingData":
                 case "Synchronized":
                 case "TransferPercentComplete":
+                case "TotalSamplesOnTool":
                 case "NewSamplesOnTool":
                 case "NewSamplesRead":
                     break;

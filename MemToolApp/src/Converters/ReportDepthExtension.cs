@@ -42,7 +42,7 @@ namespace MemToolApp.Converters
     }
 
     /// <summary>
-    /// Uses the same "#0" format as ReportDepthExtension, so its output has no decimals either.
+    /// Shows a depth stored in meters with up to two decimals in the report depth unit.
     /// </summary>
     public class ReportDepthDecimalExtension : ValueConverterBase
     {
@@ -62,7 +62,7 @@ namespace MemToolApp.Converters
             object result = Binding.DoNothing;
 
             double meters = GetDouble(value);
-            result = AppConfig.Instance.Report.Depth.ToString(meters, "#0");
+            result = AppConfig.Instance.Report.Depth.ToString(meters, "#0.##");
 
             return result;
         }

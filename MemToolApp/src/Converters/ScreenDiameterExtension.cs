@@ -73,8 +73,7 @@ namespace MemToolApp.Converters
     }
 
     /// <summary>
-    /// Display only, so ConvertBack returns UnsetValue. It calls ToString, not ToStringWithUnits,
-    /// so no unit is appended.
+    /// Display only: the text carries a unit suffix, so ConvertBack returns UnsetValue.
     /// </summary>
     public class ScreenDiameterWithUnitsExtension : ValueConverterBase
     {
@@ -94,8 +93,7 @@ namespace MemToolApp.Converters
             object result = Binding.DoNothing;
 
             double meters = GetDouble(value);
-            // Produces the same output as ScreenDiameterExtension.
-            result = AppConfig.Instance.Screen.Diameter.ToString(meters, "#0");
+            result = AppConfig.Instance.Screen.Diameter.ToStringWithUnits(meters, "#0");
 
             return result;
         }

@@ -18,12 +18,10 @@ namespace MemToolApp.Converters
         {
             object returnValue = Binding.DoNothing;
 
-            // Fewer than two bound values leaves the target unchanged via Binding.DoNothing.
-            if (values.Count() >= 2)
+            // Fewer than two bound values, or a first value that is not (yet) a TimeSpan, leaves the
+            // target unchanged via Binding.DoNothing.
+            if (values.Count() >= 2 && values[0] is TimeSpan delay)
             {
-                // The first value must be a boxed TimeSpan; any other type throws an invalid cast
-                // here.
-                TimeSpan delay = (TimeSpan)values[0];
                 string unit = values[1] as string;
 
                 // Fractional seconds are dropped, so 90.9 s becomes 90.

@@ -699,8 +699,9 @@ namespace MemToolApp.View
         {
             switch (args.PropertyName)
             {
-                // A threshold change reloads both recordings; LoadPlotData reads the threshold
-                // from AppConfig on each call.
+                // A threshold change, or turning it on or off, reloads both recordings;
+                // LoadPlotData reads both settings from AppConfig on each call.
+                case nameof(AppConfig.EnableDisplayPressureThreshold):
                 case nameof(AppConfig.DisplayPressureThreshold):
                     StartNewPlot(0, false);
                     StartNewPlot(1, false);

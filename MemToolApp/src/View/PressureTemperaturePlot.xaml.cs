@@ -1054,6 +1054,7 @@ namespace MemToolApp.View
                     UpdateEventAnnotations();
                     PTChart.InvalidateElement();
                     break;
+                case "EnableDisplayPressureThreshold":
                 case "DisplayPressureThreshold":
                     // While a load is running, a threshold change does not restart the plot, and
                     // the new setting is not applied until the next restart.
