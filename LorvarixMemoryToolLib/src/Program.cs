@@ -346,7 +346,8 @@ namespace Lorvarix.MemoryToolLib
         /// </summary>
         /// <param name="afterStepNumber">
         /// Number of the step that the new step follows, which is also its zero-based place. Use 0 to
-        /// insert a new first step. If the value is outside the existing number of steps, the step is added to the end.
+        /// insert a new first step. If the value is outside the existing number of steps, the step
+        /// is added to the end.
         /// </param>
         /// <returns>True on success, False if the maximum number of Program Steps limit would be exceeded.</returns>
         public bool InsertStep(int afterStepNumber)
@@ -362,7 +363,8 @@ namespace Lorvarix.MemoryToolLib
         /// <param name="step">ProgramStep to insert</param>
         /// <param name="afterStepNumber">
         /// Number of the step that the new step follows, which is also its zero-based place. Use 0 to
-        /// insert a new first step. If the value is outside the existing number of steps, the step is added to the end.
+        /// insert a new first step. If the value is outside the existing number of steps, the step
+        /// is added to the end.
         /// </param>
         /// <returns>True on success, False if the maximum number of Program Steps limit would be exceeded.</returns>
         public bool InsertStep(ProgramStep step, int afterStepNumber)
